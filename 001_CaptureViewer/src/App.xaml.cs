@@ -1,0 +1,6 @@
+namespace CaptureViewer
+{
+    public partial class App
+    {
+    }
+}
