@@ -1,4 +1,3 @@
-using eARCBasic.Interfaces.AsyncProtocol;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -66,7 +66,7 @@ namespace eARCBasic.Interfaces
                 {
                     dddStr = "Comma";
                 }
-                else if(ddcPackets[i].Type == PacketType.PT_COMMAND)
+                else if(ddcPackets[i].Type == PacketType.PT_CMD)
                 {
                     dddStr = GetDdcCmdString(ddcPackets[i].Payload);
                 }
@@ -294,7 +294,7 @@ namespace eARCBasic.Interfaces
                     return TransType.TT_COMMAS;
                 }
                 
-                if (packets[0].Type == PacketType.PT_COMMAND)
+                if (packets[0].Type == PacketType.PT_CMD)
                 {
                     // This assumes the transaction starts with its Read/Write command. Payload 4
                     // is the Ack code from GetDdcCmdString, counted here as nackCount.
@@ -302,12 +302,12 @@ namespace eARCBasic.Interfaces
                     int nackCount = 0;
                     for(int i = 0; i < packets.Count; i++)
                     {
-                        if(packets[i].Type == PacketType.PT_COMMAND && packets[i].Payload == 4)
+                        if(packets[i].Type == PacketType.PT_CMD && packets[i].Payload == 4)
                         {
                             nackCount++;
                             // An Ack straight after Stop (0x20) marks the transaction as
                             // completed.
-                            if(i > 0 && packets[i-1].Type == PacketType.PT_COMMAND && packets[i - 1].Payload == 32)
+                            if(i > 0 && packets[i-1].Type == PacketType.PT_CMD && packets[i - 1].Payload == 32)
                             {
                                 completed = true;
                             }
@@ -324,7 +324,7 @@ namespace eARCBasic.Interfaces
                         }
                         // In a read, the packet after a Cont (0x10) command carries the returned
                         // value. If there are several, the last one wins.
-                        if(isRead && i > 0 && packets[i - 1].Type == PacketType.PT_COMMAND && packets[i-1].Payload == 16)
+                        if(isRead && i > 0 && packets[i - 1].Type == PacketType.PT_CMD && packets[i-1].Payload == 16)
                         {
                             packets[i].IsValue = true;
                             value = packets[i].Payload;
@@ -729,7 +729,7 @@ namespace eARCBasic.Interfaces
                             DDCPacket ddcPkt = new DDCPacket();
                             // Bit 15 separates commands from data, and the payload sits in bits
                             // 13..6.
-                            ddcPkt.Type = (bitVal & 0x8000) == 0 ? PacketType.PT_DATA : PacketType.PT_COMMAND;
+                            ddcPkt.Type = (bitVal & 0x8000) == 0 ? PacketType.PT_DATA : PacketType.PT_CMD;
                             ddcPkt.Payload = (byte)((bitVal >> 6) & 0xFF);
                             // The masked value can only be 0 or 0x4000, so comparing it with 1
                             // never matches. Leave this line as it stands unless the set of
@@ -772,10 +772,10 @@ namespace eARCBasic.Interfaces
             for (int i = 0; i < ddcPackets.Count; i++)
             {
                 // Every packet keeps a copy of its neighbours' type and payload.
-                ddcPackets[i].pktPre.Type = i > 0 ? ddcPackets[i - 1].Type : PacketType.PT_NONE;
+                ddcPackets[i].pktPre.Type = i > 0 ? ddcPackets[i - 1].Type : PacketType.PT_NULL;
                 ddcPackets[i].pktPre.Payload = i > 0 ? ddcPackets[i - 1].Payload : (byte)0;
 
-                ddcPackets[i].pktPost.Type = i < ddcPackets.Count - 1 ? ddcPackets[i + 1].Type : PacketType.PT_NONE;
+                ddcPackets[i].pktPost.Type = i < ddcPackets.Count - 1 ? ddcPackets[i + 1].Type : PacketType.PT_NULL;
                 ddcPackets[i].pktPost.Payload = i < ddcPackets.Count - 1 ? ddcPackets[i + 1].Payload : (byte)0;
 
                 // A comma closes any pending transaction and becomes a transaction of its own.
@@ -813,7 +813,7 @@ namespace eARCBasic.Interfaces
                     continue;
                 }
 
-                if (ddcPackets[i].Type == PacketType.PT_COMMAND)
+                if (ddcPackets[i].Type == PacketType.PT_CMD)
                 {
                     // A Read (1) or Write (2) command starts a new transaction, so any packets
                     // collected before it are flushed first.
@@ -919,7 +919,7 @@ namespace eARCBasic.Interfaces
                         for(int j = 0; j < ddcTrans[i].Data.Count; j++)
                         {
                             // Only data returned after a Cont command is taken as read content.
-                            bool extra = j > 0 && ddcTrans[i].Data[j - 1].Type == PacketType.PT_COMMAND && ddcTrans[i].Data[j - 1].Payload == 16 && ddcTrans[i].Data[j].Type == PacketType.PT_DATA;
+                            bool extra = j > 0 && ddcTrans[i].Data[j - 1].Type == PacketType.PT_CMD && ddcTrans[i].Data[j - 1].Payload == 16 && ddcTrans[i].Data[j].Type == PacketType.PT_DATA;
                             if (extra)
                             {
                                 capsBytesArray.Add(ddcTrans[i].Data[j].Payload);

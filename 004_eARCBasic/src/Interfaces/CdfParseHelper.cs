@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BitLogViewer;
 
-using CaptureViewer;
 
 namespace eARCBasic.Interfaces
 {
@@ -417,11 +416,11 @@ namespace eARCBasic.Interfaces
                 parseLog += string.Format(" > -- > Audio Data Block (Hex) : {0:X2} {1:X2} {2:X2} - {3}\r\n", b1, b2, b3, extCodeType);
             
             // Sample rates are listed only for coding types whose b2 is a rate mask.
-            if((AudioCodingType.LPCM <= act && act <= AudioCodingType.Wma_Pro) ||
+            if((AudioCodingType.LPCM <= act && act <= AudioCodingType.WWAPro) ||
                 (AudioCodingType.ExtCodeType == act && 
                   ( (ExtAudioCodingType.MPEG4_HE_AAC <= extCodeType && extCodeType <= ExtAudioCodingType.MPEG4_AAC_LC) ||
                      ExtAudioCodingType.MPEG4_HE_AAC_Plus == extCodeType ||
-                    (ExtAudioCodingType.L_PCM_x0 <= extCodeType && extCodeType <= ExtAudioCodingType.LPCM_3D_Audio)
+                    (ExtAudioCodingType.MPEG4_AAC_LC_Plus <= extCodeType && extCodeType <= ExtAudioCodingType.LPCM_3D_Audio)
                   )
                 )
               )
@@ -438,15 +437,15 @@ namespace eARCBasic.Interfaces
                 parseLog += string.Format(" > -- >   Bit Width supports   : {0}\r\n", GetBitWidthSupported(bw2));
             }
             
-            if(AudioCodingType.AC3 <= act && act <= AudioCodingType.Atrac)
+            if(AudioCodingType.AC3 <= act && act <= AudioCodingType.ATRAC)
             {
                 parseLog += string.Format(" > -- >   Maximum Bit Rate     : {0} kHz\r\n", b3*8);
             }
             
-            if((AudioCodingType.LPCM <= act && act <= AudioCodingType.Wma_Pro) ||
+            if((AudioCodingType.LPCM <= act && act <= AudioCodingType.WWAPro) ||
                 (AudioCodingType.ExtCodeType == act && 
                   ( (ExtAudioCodingType.MPEG4_HE_AAC <= extCodeType && extCodeType <= ExtAudioCodingType.MPEG4_AAC_LC) ||
-                    (ExtAudioCodingType.MPEG4_HE_AAC_Plus <= extCodeType && extCodeType <= ExtAudioCodingType.L_PCM_x0)
+                    (ExtAudioCodingType.MPEG4_HE_AAC_Plus <= extCodeType && extCodeType <= ExtAudioCodingType.MPEG4_AAC_LC_Plus)
                   )
                 )
               )

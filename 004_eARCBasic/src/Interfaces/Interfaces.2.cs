@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Foundation;
 using System.Windows;
 using System.IO;
 
@@ -210,6 +209,8 @@ namespace eARCBasic.Interfaces
             }
         }
     }
+
+    public enum ECC_RESULTS { NOT_CHECKED, NO_DATA, CORRECT, INCORRECT }
 
     public class AudioDecoder
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using eARCBasic.Interfaces;
 using System.Threading;
-using UserQueryDialog;
 
 namespace eARCBasic.Test_Cases {
 	partial class TC {
@@ -96,19 +95,19 @@ namespace eARCBasic.Test_Cases {
             }
 
             tester.Reset();
-            tester.ConfigureCapabilities(HighestChannelCountCapabilities.DDC_CMDC_R2_5mW, HighestSamplingFrequencyCapabilities.UpTo_32L_44_48kHz);
+            tester.ConfigureCapabilities(7, 0);
             TestResult rslt = TestResult.PASSED;
 
             // as this test is marked No Forward, only test 2ch configs here.
             List<AudioSF> sfs2Chs = new List<AudioSF>();
             AudioSF fastest2chBasic = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Basic);
-            if(AudioSF.NULL != fastest2chBasic)
+            if(AudioSF.SF_NONE != fastest2chBasic)
                 sfs2Chs.Add(fastest2chBasic);
             AudioSF fastest2chLpcm = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Lpcm);
             // The LPCM rate is added only when it differs from the basic rate and is not NULL, so
             // the same rate is never run twice; if both are NULL the loop does not run and the
             // result stays PASSED.
-            if (fastest2chLpcm!= fastest2chBasic && AudioSF.NULL != fastest2chLpcm)
+            if (fastest2chLpcm!= fastest2chBasic && AudioSF.SF_NONE != fastest2chLpcm)
                 sfs2Chs.Add(fastest2chLpcm);
 
             foreach (AudioSF sf in sfs2Chs)
@@ -173,7 +172,7 @@ namespace eARCBasic.Test_Cases {
             tester.stopSalzburg(false);
 
             tester.Reset();
-            tester.ConfigureCapabilities(HighestChannelCountCapabilities.DDC_CMDC_R2_5mW, HighestSamplingFrequencyCapabilities.UpTo_32L_44_48kHz);
+            tester.ConfigureCapabilities(7, 0);
             TestResult rslt = TestResult.PASSED;
 
             // start Arc by DUT
@@ -215,7 +214,7 @@ namespace eARCBasic.Test_Cases {
 
                             // A <NACK> is recognised here as a command packet with payload 0x08
                             // sent from the RX side; the same encoding is checked in rx_HF_5_2_23.
-                            if(PacketType.PT_COMMAND == dpac.Type && 0x08 == dpac.Payload && PacketFrom.PF_RX == dpac.From) // <NACK>
+                            if(PacketType.PT_CMD == dpac.Type && 0x08 == dpac.Payload && PacketFrom.PF_RX == dpac.From) // <NACK>
                             {
                                 found = true; // yep, nack is found
 
@@ -392,7 +391,7 @@ namespace eARCBasic.Test_Cases {
 								DDCPacket dpac = ddc.Data[iDat];
 								// The test packet is the master's data packet whose payload equals
 								// the device ID under test (0x20).
-								if (PacketFrom.From_Master == dpac.From && PacketType.PT_DATA == dpac.Type && tp.param0 == dpac.Payload)
+								if (PacketFrom.PF_TX == dpac.From && PacketType.PT_DATA == dpac.Type && tp.param0 == dpac.Payload)
 								{
 									found = true; // yep, the test packet is found
 									// The DUT's reply must be the very next packet; if the
@@ -401,7 +400,7 @@ namespace eARCBasic.Test_Cases {
 									if (iDat + 1 < ddc.Data.Count)
 									{
 										DDCPacket nackDPac = ddc.Data[iDat + 1];
-										if (PacketType.PT_COMMAND != nackDPac.Type || 0x08 != nackDPac.Payload)  // <NACK> 
+										if (PacketType.PT_CMD != nackDPac.Type || 0x08 != nackDPac.Payload)  // <NACK> 
 										{
 											tester.Log("Error : the DUT does not respond with <NACK> (but 0x{0:x2}) to the bad Device ID.", nackDPac.Payload);
                                             chkRslt = TestResult.FAILED;
@@ -460,7 +459,7 @@ namespace eARCBasic.Test_Cases {
             tester.stopSalzburg(false);
 
             tester.Reset();
-            tester.ConfigureCapabilities(HighestChannelCountCapabilities.DDC_CMDC_R2_5mW, HighestSamplingFrequencyCapabilities.UpTo_32L_44_48kHz);
+            tester.ConfigureCapabilities(7, 0);
             TestResult rslt = TestResult.PASSED;
 
             TestParam[] testParams = new TestParam[] {

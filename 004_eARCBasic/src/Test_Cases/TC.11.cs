@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using eARC_Utility;
 using BitLogViewer;
-using CaptureViewer;
 using eARCBasic;
 using eARCBasic.Interfaces;
 
@@ -38,17 +36,17 @@ namespace eARCBasic.Test_Cases
             }
 
             tester.Reset();
-            tester.ConfigureCapabilities(CapTxLpcm.Lpcm_Tx_192, CapTxHbr.Tx_Hbr_Support);
+            tester.ConfigureCapabilities(0x7F, (int)CapabilityConfigs.CC_8ch_16bit_Compress);
 
             TestResult ret = TestResult.PASSED;
 
             List<AudioSF> testlist = new List<AudioSF>();
             AudioSF sf_basic = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Basic);
-            if (sf_basic != AudioSF.SF_NULL) testlist.Add(sf_basic);
+            if (sf_basic != AudioSF.SF_NONE) testlist.Add(sf_basic);
             AudioSF sf_lpcm = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Lpcm);
             // Second sample rate is added only when it differs from the first and is set, so the
             // list holds zero, one or two distinct rates with no duplicate run.
-            if (sf_lpcm != sf_basic && sf_lpcm != AudioSF.SF_NULL) testlist.Add(sf_lpcm);
+            if (sf_lpcm != sf_basic && sf_lpcm != AudioSF.SF_NONE) testlist.Add(sf_lpcm);
 
             // With an empty list the loop never runs and the test returns PASSED.
             foreach (var sf in testlist)
@@ -91,7 +89,7 @@ namespace eARCBasic.Test_Cases
             tester.stopSalzburg(false);
 
             tester.Reset();
-            tester.ConfigureCapabilities(CapTxLpcm.Lpcm_Tx_192, CapTxHbr.Tx_Hbr_Support);
+            tester.ConfigureCapabilities(0x7F, (int)CapabilityConfigs.CC_8ch_16bit_Compress);
 
             TestParam[] _list =
             {
@@ -172,7 +170,7 @@ namespace eARCBasic.Test_Cases
                         for (int n = 0; n < trans.Data.Count; n++)
                         {
                             var packet = trans.Data[n];
-                            if (packet.From == PacketFrom.DUT)
+                            if (packet.From == PacketFrom.PF_TX)
                             {
                                 //timing check
                                 if (n != 0) { long respTime = packet.RespTime; if (respTime < SpecValues.TeARC_CM_TURNOVER.Minimum) { tester.Log("Error : DUT packet's respond time = {0}, < TeARC_CM_TURNOVER{{min}}", respTime); tmp_result = TestResult.FAILED; } }
@@ -463,17 +461,17 @@ namespace eARCBasic.Test_Cases
             AudioSF sf0 = CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1]);
             // testlist and listsf are filled in step so that listsf[i] is the sample rate for
             // testlist[i].
-            if (ct1 != AudioCodingType.NULL) { testlist.Add(ct1); listsf.Add(sf0); };
+            if (ct1 != AudioCodingType.ReferStreamHeader) { testlist.Add(ct1); listsf.Add(sf0); };
 
             AudioCodingType ct2 = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutA);
             AudioSF sf1 = CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1]);
-            if (ct2 != ct1 && ct2 != AudioCodingType.NULL) { testlist.Add(ct2); listsf.Add(sf1); }
+            if (ct2 != ct1 && ct2 != AudioCodingType.ReferStreamHeader) { testlist.Add(ct2); listsf.Add(sf1); }
 
             int i = 0;
             foreach (var ct in testlist)
             {
                 tester.Log(" == Running iteration ...");
-                tester.ConfigureCapabilities(CapTxLpcm.Lpcm_Tx_192, CapTxHbr.Tx_Hbr_Support);
+                tester.ConfigureCapabilities(0x7F, (int)CapabilityConfigs.CC_8ch_16bit_Compress);
                 var EARC_to_connection = new ConnectionTimingConfigsRx();
                 EARC_to_connection.audio_check_only = true;
                 if (!tester.Establish_Connection_to_eARC_TX_Procedure(EARC_to_connection, false, port))
@@ -513,7 +511,7 @@ namespace eARCBasic.Test_Cases
             tester.stopSalzburg(false);
 
             tester.Reset();
-            tester.ConfigureCapabilities(CapTxLpcm.Lpcm_Tx_192, CapTxHbr.Tx_Hbr_Support);
+            tester.ConfigureCapabilities(0x7F, (int)CapabilityConfigs.CC_8ch_16bit_Compress);
 
             TestParam[] _list =
             {

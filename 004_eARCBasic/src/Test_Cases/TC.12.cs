@@ -143,13 +143,13 @@ namespace eARCBasic.Test_Cases
                                 }
 
                                 // access 'ACK' check ...
-                                if (packet.Type != PacketType.PT_HEADER || packet.Payload != 0x4)
+                                if (packet.Type != PacketType.PT_CMD || packet.Payload != 0x4)
                                 {
                                     // C0 ACK to check
                                     DDCPacket prePkt = (transaction.Data.IndexOf(packet) > 0) ? transaction.Data[transaction.Data.IndexOf(packet) - 1] : null;
                                     // A TX header with payload 0x10 is taken as CONT; the RX
                                     // packet after it must be data carrying the status register.
-                                    if (prePkt != null && prePkt.From == PacketFrom.PF_TX && prePkt.Type == PacketType.PT_HEADER && prePkt.Payload == 0x10)
+                                    if (prePkt != null && prePkt.From == PacketFrom.PF_TX && prePkt.Type == PacketType.PT_CMD && prePkt.Payload == 0x10)
                                     {
                                         // normal packet..
                                         if (packet.Type != PacketType.PT_DATA)
@@ -284,10 +284,10 @@ namespace eARCBasic.Test_Cases
                 // rx <ACK> expected
                 if ((protocol[pix - iPacket] & 0xF00) == 0x400)
                 {
-                    if (packets[pix].Type != PacketType.PT_HEADER || packets[pix].Payload != 0x04)
+                    if (packets[pix].Type != PacketType.PT_CMD || packets[pix].Payload != 0x04)
                     {
                         tester.Log("  --> Error : DUT responds in {0} sequence is {1}-0x{2:x2}, should be <ACK>.",
-                            (forRead) ? "Read" : "Write", (packets[pix].Type == PacketType.PT_HEADER) ? "C" : "D", packets[pix].Payload);
+                            (forRead) ? "Read" : "Write", (packets[pix].Type == PacketType.PT_CMD) ? "C" : "D", packets[pix].Payload);
                         ret = TestResult.FAILED;
                     }
                     else
@@ -302,7 +302,7 @@ namespace eARCBasic.Test_Cases
                     if (packets[pix].Type != PacketType.PT_DATA || ((packets[pix].Payload & 0xE6) != 0))
                     {
                         tester.Log("  Error : DUT responds in {0} sequence is {1}-0x{2:x2}, should be Data with bit 1,2,5,6,7 = 0.",
-                            (forRead) ? "Read" : "Write", (packets[pix].Type == PacketType.PT_HEADER) ? "C" : "D", packets[pix].Payload);
+                            (forRead) ? "Read" : "Write", (packets[pix].Type == PacketType.PT_CMD) ? "C" : "D", packets[pix].Payload);
                         ret = TestResult.FAILED;
                     }
                     else
@@ -395,7 +395,7 @@ namespace eARCBasic.Test_Cases
             {
                 // Header payload 2 starts a Write and 1 starts a Read; ten packets must remain so
                 // the sub-check never indexes past the list.
-                if (packets[ix].Type == PacketType.PT_HEADER && packets[ix].Payload == 2 && ix + 9 < packets.Count)
+                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == 2 && ix + 9 < packets.Count)
                 {
                     int i = 0;
                     // take care of come may-be-also-islegal packet ...
@@ -422,7 +422,7 @@ namespace eARCBasic.Test_Cases
                     }
                 }
 
-                if (packets[ix].Type == PacketType.PT_HEADER && packets[ix].Payload == 1 && ix + 9 < packets.Count)
+                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == 1 && ix + 9 < packets.Count)
                 {
                     int i = 0;
                     for (i = 0; i < 10; i++)
@@ -464,28 +464,6 @@ namespace eARCBasic.Test_Cases
         }
         #endregion
         #region private
-
-        // some internal things
-        private class TestParam
-        {
-            /// <summary>
-            /// Holds one iteration's two timing values: param0 is the bit time and param1 the
-            /// middle-edge toggle time.
-            /// </summary>
-            public TestParam(int p0, int p1, string des)
-            {
-                this.param0 = p0;
-                this.param1 = p1;
-                description = des;
-            }
-
-            public string description;
-
-            public int param0
-            { set; get; }
-            public int param1
-            { set; get; }
-        }
 
         public class CollectBitsRunConfigRx
         {

@@ -5,7 +5,6 @@ using eARCBasic.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using extension;
 using System.Threading;
 
 namespace eARCBasic.Test_Cases {
@@ -117,8 +116,8 @@ namespace eARCBasic.Test_Cases {
 
                 // The check passes if CAP_CHNG is set in either the first or the second read. It
                 // fails only when both lack it.
-                if ((stat.HB_first_read_value & (int)SpecValues.cdcHbStatus.CAP_CHNG) != (int)SpecValues.cdcHbStatus.CAP_CHNG &&
-                    (stat.HB_second_read_value & (int)SpecValues.cdcHbStatus.CAP_CHNG) != (int)SpecValues.cdcHbStatus.CAP_CHNG
+                if ((stat.HB_first_read_value & (int)SpecValues.BIT_CAP_CHNG) != (int)SpecValues.BIT_CAP_CHNG &&
+                    (stat.HB_second_read_value & (int)SpecValues.BIT_CAP_CHNG) != (int)SpecValues.BIT_CAP_CHNG
                     )
                 {
                     tester.Log("Error : DUT does not set CAP_CHNG to \"1\" in its first nor second Heartbeat sequence, reg value = 0x{0:X2}, 0x{1:X2}", stat.HB_first_read_value, stat.HB_second_read_value);
@@ -133,7 +132,7 @@ namespace eARCBasic.Test_Cases {
                 if (!cdf.CDF_EARC_HPD_BIT_SUPPORTED)
                 {
                     // for "Im not supporting eARC 'HPD'". See CDF spec page 7-9.
-                    if ((stat.HB_first_read_value & (int)SpecValues.cdcHbStatus.EARC_HPD) == (int)SpecValues.cdcHbStatus.EARC_HPD)
+                    if ((stat.HB_first_read_value & (int)SpecValues.BIT_EARC_HPD) == (int)SpecValues.BIT_EARC_HPD)
                     {
                         tester.Log("Error : DUT sets eARC_HPD to \"1\" in its first Heartbeat sequence, reg value = 0x{0:X2}", stat.HB_first_read_value);
                         result = TestResult.FAILED;
@@ -176,7 +175,7 @@ namespace eARCBasic.Test_Cases {
                                     // byte. Dividing by 1000 gives microseconds, so timestamps are
                                     // in nanoseconds. For example, 5,200,000 ns minus a 200,000 ns
                                     // response gives 5,000,000 ns, which is 5000 us.
-                                    ulong cecTimePassed = message.TimeStamp - capturedMessages[i-1].TimeStamp - dpacket.Data[0].RespTime;
+                                    long cecTimePassed = message.TimeStamp - capturedMessages[i-1].TimeStamp - dpacket.Data[0].RespTime;
                                     heartBeatLength = (int)(cecTimePassed/1000);
                                     tester.Log("DUT's HeartBeat Duration is measured = {0} us.", heartBeatLength);
 
@@ -200,18 +199,18 @@ namespace eARCBasic.Test_Cases {
                                         // capture is enough to meet this check.
                                         if (CAP_CHNG_Became_0 == false)
                                         {
-                                            if ((dpacket_d.Payload & (int)SpecValues.cdcHbStatus.CAP_CHNG) == 0)
+                                            if ((dpacket_d.Payload & (int)SpecValues.BIT_CAP_CHNG) == 0)
                                             {
                                                 CAP_CHNG_Became_0 = true;
                                             }
                                         }
                                         // state machine to figure out the status of CAP_CHNG
                                         if (statePresence < 16) {
-                                            if (statePresence == 0 && ((dpacket_d.Payload & (int)SpecValues.cdcHbStatus.CAP_CHNG) == (int)SpecValues.cdcHbStatus.CAP_CHNG))
+                                            if (statePresence == 0 && ((dpacket_d.Payload & (int)SpecValues.BIT_CAP_CHNG) == (int)SpecValues.BIT_CAP_CHNG))
                                             {
                                                 statePresence = 1;
                                             }
-                                            if (statePresence == 1 && ((dpacket_d.Payload & (int)SpecValues.cdcHbStatus.CAP_CHNG) == 0))
+                                            if (statePresence == 1 && ((dpacket_d.Payload & (int)SpecValues.BIT_CAP_CHNG) == 0))
                                             {
                                                 statePresence = 2;
                                             }
@@ -227,7 +226,7 @@ namespace eARCBasic.Test_Cases {
                                 {
                                     if (dpacket_d.IsValue)
                                     {
-                                        if ((dpacket_d.Payload & (int)SpecValues.cdcHbStatus.CAP_CHNG) == (int)SpecValues.cdcHbStatus.CAP_CHNG)
+                                        if ((dpacket_d.Payload & (int)SpecValues.BIT_CAP_CHNG) == (int)SpecValues.BIT_CAP_CHNG)
                                         {
                                             // Every write carrying CAP_CHNG adds 16, which leaves
                                             // the low nibble unchanged. The check after the loop
@@ -412,7 +411,7 @@ namespace eARCBasic.Test_Cases {
 
                 /*Start searching DDC command prior to Comma pattern.
                  * CDC i/f spec 6.8.3, 6.8.4 */
-                if (packets[i].Type == PacketType.PT_HEADER && packets[i].Payload == (int)PacketHeader.DDC && i + 9 < packets.Count)
+                if (packets[i].Type == PacketType.PT_CMD && packets[i].Payload == DDC_CMD.WRITE && i + 9 < packets.Count)
                 {
                     int count_comma = 0;
                     for (count_comma = 0; count_comma < 10; count_comma++)
@@ -428,14 +427,14 @@ namespace eARCBasic.Test_Cases {
                     // first match is recorded.
                     if (index_0xD1 == -1 && count_comma == 10 &&
                         // Search for DDC command 0xD1.
-                        packets[i + 4].Type == PacketType.PT_DATA && packets[i + 4].Payload == (int)PacketOffset.DDCOffsetStatus)
+                        packets[i + 4].Type == PacketType.PT_DATA && packets[i + 4].Payload == SpecValues.SOURCE_STATUS_OFFSET)
                     {
                         index_0xD1 = i;
                         tester.Log("--- --- Found DDC <Write> 0xD1 sequence at packet index = {0} --- ---", i);
                     }
                 }
         
-                if (packets[i].Type == PacketType.PT_HEADER && packets[i].Payload == (int)PacketHeader.DDC_R && i + 9 < packets.Count)
+                if (packets[i].Type == PacketType.PT_CMD && packets[i].Payload == DDC_CMD.READ && i + 9 < packets.Count)
                 {
                     int count_comma = 0;
                     for (count_comma = 0; count_comma < 10; count_comma++)
@@ -448,7 +447,7 @@ namespace eARCBasic.Test_Cases {
                     }
                     if (index_0xD0 == -1 && count_comma == 10 &&
                         // Search for DDC command 0xD0.
-                        packets[i + 4].Type == PacketType.PT_DATA && packets[i + 4].Payload == (int)PacketOffset.DDCOffsetInfoStatus)
+                        packets[i + 4].Type == PacketType.PT_DATA && packets[i + 4].Payload == SpecValues.SINK_STATUS_OFFSET)
                     {
                         index_0xD0 = i;
                         tester.Log("--- --- Found DDC <Read> 0xD0 sequence at packet index = {0} --- ---", i);
@@ -694,10 +693,10 @@ namespace eARCBasic.Test_Cases {
             // At most two codings are tested, the slowest and the fastest. A duplicate or NONE is
             // dropped. If both are NONE, the loop does not run and the result stays PASSED.
             var ct1 = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Slowest_LayoutB);
-            if(ct1 != AudioCodingType.NONE)
+            if(ct1 != AudioCodingType.ReferStreamHeader)
                 codingTypes.Add( ct1 );
             var ct2 = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutB);
-            if(ct2 != ct1 && ct2!=AudioCodingType.NONE)
+            if(ct2 != ct1 && ct2!=AudioCodingType.ReferStreamHeader)
                 codingTypes.Add( ct2 );
             
             foreach (var code in codingTypes)

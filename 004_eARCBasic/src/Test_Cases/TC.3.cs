@@ -478,7 +478,7 @@ namespace eARCBasic.Test_Cases
                 //  read and display messages from capture board's buffer
                 tester.GetCaptureMessages();
 
-                List<byte> dutEDID = tester.ReadBaseboardHDMIEdid();        // true: keep receiving all new IRQ
+                List<byte> dutEDID = tester.ReadBaseboardHDMIEdid(true);        // true: keep receiving all new IRQ
 
                 // check the correct audio formats are continued to be advertized
                 List<AudioCodingType> dutAudioSupported = GetAudioSuppInEdid(ref dutEDID, ref tester);
@@ -568,14 +568,14 @@ namespace eARCBasic.Test_Cases
             compType = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Slowest_LayoutB);
             // NO_AUDIO means the CDF gives no format for that slot, so it is left out. If both
             // slots are NO_AUDIO the loop never runs and the result is PASSED.
-            if (compType != AudioCodingType.NO_AUDIO)
+            if (compType != AudioCodingType.ReferStreamHeader)
                 testList.Add(compType);
 
             
             AudioCodingType fastType = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutB);
             // When the fastest format equals the slowest, it is added only once, so that format is
             // never tested at the maximum rate.
-            if ((fastType != compType) && (fastType != AudioCodingType.NO_AUDIO))
+            if ((fastType != compType) && (fastType != AudioCodingType.ReferStreamHeader))
                 testList.Add(fastType);
 
             foreach (AudioCodingType item in testList)
@@ -658,8 +658,8 @@ namespace eARCBasic.Test_Cases
                 float measuredBitRate = audioResults.ClockRate * 1000.0f;
 
                 CsAudioSF CsBitsSampleFreq;
-                AudioResult audioMatch = SampFreqFromMeasuredBitrate(measuredBitRate, out CsBitsSampleFreq);
-                if (audioMatch == AudioResult.AUDIO_SUCCESS)
+                TestResult audioMatch = SampFreqFromMeasuredBitrate(measuredBitRate, out CsBitsSampleFreq);
+                if (audioMatch == TestResult.PASSED)
                 {
                     if (SF == AudioSF.SF_48_0K)
                     {

@@ -78,7 +78,7 @@ namespace eARCBasic.Test_Cases
                     }
                     else
                     {
-                        ctcConfigs.audioPath = (layout == AudioLayout.Lo2) ? StreamAudPath.A1_2_CH : StreamAudPath.A3_8_CH;
+                        ctcConfigs.audioPath = (layout == AudioLayout.Lo2) ? StreamAudPath.FPGA_SPDIF : StreamAudPath.FPGA_I2S;
                         ctcConfigs.audioFile = AudioDataType.file_2_Channel_32k_1k;
                     }
 
@@ -238,7 +238,7 @@ namespace eARCBasic.Test_Cases
             // Capture is restarted and the RX status is set before the capability-change response
             // is enabled, so the following check sees only traffic caused by the new capabilities.
             tester.RestartCapture(false);
-            tester.SetRxStatusReg(false, true);
+            tester.SetRxStatusReg(false, true, false);
             tester.EnableRxCapChngResponse(((int)cdf.CDF_EARC_TEST_PERIOD) * 1000);
             // This waits two full test periods plus the minimum HPD-low time, so the DUT has time
             // to respond to the capability change and re-assert HPD before capture and EDID are
@@ -476,10 +476,10 @@ namespace eARCBasic.Test_Cases
             // rate and the fastest LPCM rate are the same, it is tested only once. NO_AUDIO values
             // are never added.
             AudioSF sf1 = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Basic);
-            if (sf1 != AudioSF.NO_AUDIO)
+            if (sf1 != AudioSF.SF_NONE)
                 sfList.Add(sf1);
             AudioSF sf2 = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Lpcm);
-            if (sf2 != sf1 && sf2 != AudioSF.NO_AUDIO)
+            if (sf2 != sf1 && sf2 != AudioSF.SF_NONE)
                 sfList.Add(sf2);
 
             // 5. enable External Audio Mode, use test audio file in mini audio board

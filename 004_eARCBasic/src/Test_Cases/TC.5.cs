@@ -123,7 +123,7 @@ namespace eARCBasic.Test_Cases
         /// bits stay 0 in Bits, so ref1 and ref2 must keep those bits clear or no match is
         /// possible.
         /// </summary>
-        public static bool BitsMatch(ref ISourceTester tester, ref List<bool> bitsIn, int startIdx, int mask, byte ref1, byte ref2, BitsPrintType printT)
+        public static bool BitsMatch(ref ISourceTester tester, ref List<bool> bitsIn, int startIdx, int mask, byte ref1, byte ref2, BitsPrintType printT = BitsPrintType.NoMatchFail)
         {
             string bitStr = "";
             string refVS = "[";
@@ -176,7 +176,7 @@ namespace eARCBasic.Test_Cases
                     }
                 }
             }
-            else if (printT == BitsPrintType.PassStepSkip)
+            else if (printT == BitsPrintType.MatchSkip)
             {
                 if (ans)
                 {
@@ -603,14 +603,14 @@ namespace eARCBasic.Test_Cases
             // AC3_AUTO entries are not run. The highest-bitrate format is added only when it
             // differs from the lowest, so the loop runs zero, one or two times. With zero runs the
             // result is PASSED without any measurement.
-            if (catlow != AudioCodingType.AC3_AUTO)
+            if (catlow != AudioCodingType.ReferStreamHeader)
             {
                 cat_compress.Add(catlow);
                 cat_sample.Add(sflow);
             }
             var cathgh = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutA);
             var sfhgh = CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A.ElementAt(1));
-            if ((cathgh != catlow) && (cathgh != AudioCodingType.AC3_AUTO))
+            if ((cathgh != catlow) && (cathgh != AudioCodingType.ReferStreamHeader))
             {
                 cat_compress.Add(cathgh);
                 cat_sample.Add(sfhgh);

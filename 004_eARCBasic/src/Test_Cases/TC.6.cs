@@ -7,8 +7,6 @@ using System.Threading;
 namespace eARCBasic.Test_Cases
 {
     using BitLogViewer;
-    using CaptureViewer;
-    using UserQueryDialog;
 
     partial class TC
     {
@@ -38,7 +36,7 @@ namespace eARCBasic.Test_Cases
 
             // Sample-frequency bits are checked only for PCM types, because compressed formats are
             // not held to this field here.
-            if ((typeIn == AudioType.LPCM) || (typeIn == AudioType.PCM_Nch))
+            if ((typeIn == AudioType.PCM_2ch) || (typeIn == AudioType.PCM_Nch))
             {
                 bit0 = ((audioResults.CsBits.sample_freq & 0x01) == 0) ? 0 : 1;
                 bit1 = ((audioResults.CsBits.sample_freq & 0x02) == 0) ? 0 : 1;
@@ -62,7 +60,7 @@ namespace eARCBasic.Test_Cases
             // exactly 0 to pass.
             byte LSB_exp = 0;
             byte MSB_exp = 0;
-            if ((typeIn == AudioType.LPCM) || (typeIn == AudioType.PCM_Nch))
+            if ((typeIn == AudioType.PCM_2ch) || (typeIn == AudioType.PCM_Nch))
             {
                 // Each word length has two accepted codes, and a match on either one passes. For
                 // example, 20-bit accepts 3 or 10, while 16-bit and 24-bit each accept a single
@@ -315,7 +313,7 @@ namespace eARCBasic.Test_Cases
             TestResult result = TestResult.PASSED;
 
             // step 3 ...
-            tester.RestartCapture(silent: false);
+            tester.RestartCapture(false);
             // This short pause lets the capture restart before HPD is changed, so the falling edge
             // is in the capture.
             Thread.Sleep(100);
@@ -407,7 +405,7 @@ namespace eARCBasic.Test_Cases
             }
 
             // ======================
-            tester.RestartCapture(silent: false);
+            tester.RestartCapture(false);
             // The receiver status register and the latency-change response are armed before the
             // check. The response window uses the CDF test period cut to whole seconds.
             tester.SetRxStatusReg(true, false, false);
@@ -657,7 +655,7 @@ namespace eARCBasic.Test_Cases
             }
 
             // step 3 ...
-            tester.RestartCapture(silent: false);
+            tester.RestartCapture(false);
             Thread.Sleep(100);
             tester.Set5vState(false);
 

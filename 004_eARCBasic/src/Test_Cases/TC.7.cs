@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using eARCBasic.Interfaces;
 using System.Threading;
 using System.Windows;
-using BitLogViewer.Interfaces;
-using eARCBasic.UserQueryDialog;
-using DosutilsDotNet;
 
 namespace eARCBasic.Test_Cases
 {
@@ -63,10 +60,10 @@ namespace eARCBasic.Test_Cases
             // range, which the DUT may answer with a new STAT_CHNG.
             tester.RestartCapture();
             Thread.Sleep(100);
-            tester.WritePhyPacket(PHY_TRANS_TYPE.PT_LAT_CONF, PHY_COMMON_CMD.PC_WRITE, (byte)SpecValues.TEARC_LAT_ADJ_RANGE.Minimum);
+            tester.WritePhyPacket(SpecValues.STATUS_ID, SpecValues.ERX_REQ_OFFSET, (byte)SpecValues.TEARC_LAT_ADJ_RANGE.Minimum);
             Thread.Sleep(50);
             byte value;
-            tester.ReadDDCPackets(PHY_TRANS_TYPE.PT_LAT_CONF, PHY_RESULT_VAL._RV_PKT_ACK, out value);
+            tester.ReadDDCPackets(SpecValues.STATUS_ID, SpecValues.ERX_OFFSET, out value);
             // Waits one full test period (CDF value in seconds, times 1000 for ms) so that both
             // the set and the clear can be captured.
             Thread.Sleep((int)cdf.CDF_EARC_TEST_PERIOD * 1000);
@@ -189,7 +186,7 @@ namespace eARCBasic.Test_Cases
             for (int i = 0; i < messages.Count; i++)
             {
                 CommonMessage message = messages[i];
-                if (res.Edid_Msg_Index == -1 && message.Type == MessageType.MT_EDID_READ)
+                if (res.Edid_Msg_Index == -1 && message.Type == MessageType.MT_E_EDID)
                 {
                     res.Edid_Msg_Index = i;
                 }
@@ -381,7 +378,7 @@ namespace eARCBasic.Test_Cases
                     if (i > 0 && message.Type == MessageType.MT_UNKNOWN && message.Packets.Count == 1 && message.Packets[0].Data.Count == 1)
                     {
                         DDCPacket packet = message.Packets[0].Data[0];
-                        if (packet.Type == PacketType.CMDC && packet.Payload == (byte)CMDCPacket.NearlyEvent_NoRespondPacket)
+                        if (packet.Type == PacketType.PT_CMD && packet.IsTimeoutPkt)
                         {
                             // The heartbeat-fail time is the first no-respond packet that directly
                             // follows a heartbeat. Every later no-respond packet moves the last
@@ -501,7 +498,7 @@ namespace eARCBasic.Test_Cases
             AudioSF SampleRate1 = AudioSF.SF_48_0K;
             TestSampleRates.Add(SampleRate1);
             AudioSF SampleRate2 = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_16ch_Lpcm);
-            if (SampleRate2 != SampleRate1 && SampleRate2 != AudioSF.Not_Indicated)
+            if (SampleRate2 != SampleRate1 && SampleRate2 != AudioSF.SF_NONE)
             {
                 TestSampleRates.Add(SampleRate2);
             }
@@ -549,7 +546,7 @@ namespace eARCBasic.Test_Cases
                 {
                     result2 = TestResult.FAILED;
                 }
-                CsAudioSF csSF2 = tester.Convert2CsSF(SampleRate1, AudioBW.BW_16B);
+                CsAudioSF csSF2 = tester.Convert2CsSF(SampleRate1, (int)AudioBW.BW_16B);
                 // Byte 3 of the channel status, starting at bit 24, must hold the coded sample
                 // rate for 16-bit audio.
                 if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 3 * 8 + 0, 8 * 26 - 1, (byte)csSF2, (byte)csSF2, BitsPrintType.NoMatchFail))
@@ -580,15 +577,15 @@ namespace eARCBasic.Test_Cases
                 // Bytes 19, 20 and 21 must equal the CDF speaker entries for 2.0, 6.1 and 7.1. The
                 // list was only checked for being non-empty, so it must reach the 7.1 index or
                 // indexing throws.
-                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 19 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[ (int)CA16ChType._2_0_CH ], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[(int)CA16ChType._2_0_CH], BitsPrintType.NoMatchFail))
+                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 19 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[ 0 ], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[0], BitsPrintType.NoMatchFail))
                 {
                     result2 = TestResult.FAILED;
                 }
-                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 20 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[(int)CA16ChType._6_1_CH], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[(int)CA16ChType._6_1_CH], BitsPrintType.NoMatchFail))
+                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 20 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[1], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[1], BitsPrintType.NoMatchFail))
                 {
                     result2 = TestResult.FAILED;
                 }
-                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 21 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[(int)CA16ChType._7_1_CH], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[(int)CA16ChType._7_1_CH], BitsPrintType.NoMatchFail))
+                if (!BitsMatch(ref tester, ref auRes.CsBits.bits, 8 * 21 + 0, 0xff, cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[2], cdf.CDF_EARC_SPEAKERS_FOR_16_CHANNEL_LPCM[2], BitsPrintType.NoMatchFail))
                 {
                     result2 = TestResult.FAILED;
                 }

@@ -130,7 +130,7 @@ namespace eARCBasic.Test_Cases
                     // register is written only if the operator agrees.
                     if (tester.AskUserDecision(string.Format("Going to update Salzburg Reg 0x6A{0:X2} to be 0x{1:X2}", reg_lsb, data)))
                     {
-                        tester.UpdateTxCsBit(reg_lsb, data);
+                        tester.UpdateTxCsBit(reg_lsb, data, 0xFF);
                     }
                 }
             }       

@@ -2,16 +2,8 @@ using System;
 
 using System.Collections.Generic;
 using System.Linq;
-using eARCBasic.Message;
 using System.Threading;
 using eARCBasic.Interfaces;
-using Utility;
-using eARCBasic.TEData;
-using eARCBasic.TGData;
-using eARCBasic.UIData;
-using eARCBasic.TGHardwarePlatform;
-using eARCBasic.RxStateMachine;
-using eARCBasic.TxStateMachine;
 
 
 /// <summary>
@@ -69,7 +61,7 @@ namespace eARCBasic.Test_Cases
 
             // Layout A uses the first compressed format listed in the CDF, and layout B uses the
             // lowest-bitrate one.
-            AudioCodingType f = CdfParseHelper.GetCdfCompressType(ref cdf, layoutA ? CdfParseOptionCompress.First : CdfParseOptionCompress.Lowest);
+            AudioCodingType f = CdfParseHelper.GetCdfCompressType(ref cdf, layoutA ? CdfParseOptionCompress.Slowest_LayoutA : CdfParseOptionCompress.Slowest_LayoutB);
             AudioSF sf = AudioSF.SF_48_0K;
 
             // for External mode set the DUT to transmmit audio
@@ -77,7 +69,7 @@ namespace eARCBasic.Test_Cases
             {
                 conn.audioPath = StreamAudPath.HDMI;
 
-                if (!OperateDUTSendAudio(tester, false, layoutA ? AudioLayout.La : AudioLayout.Lb, f, sf, AudioBW.BW_16B, AudioCA.CA_2_0_CH, "", "", "", "", ""))
+                if (!OperateDUTSendAudio(tester, false, layoutA ? AudioLayout.LoA_Compress : AudioLayout.LoB_Compress, f, sf, AudioBW.BW_16B, AudioCA.CA_2_0_CH, "", "", "", "", ""))
                 {
                     return TestResult.INCONCLUSIVE;
                 }
@@ -85,7 +77,7 @@ namespace eARCBasic.Test_Cases
 
             else
             {
-                conn.audioPath = layoutA ? StreamAudPath.SPDIF : StreamAudPath.I2S;
+                conn.audioPath = layoutA ? StreamAudPath.FPGA_SPDIF : StreamAudPath.FPGA_I2S;
 
                 // Internal mode has source files only for AC3 and DTS. Any other format throws
                 // instead of returning a result.
@@ -142,11 +134,11 @@ namespace eARCBasic.Test_Cases
             // normal audio mode.
             if (f == AudioCodingType.AC3)
             {
-                dt = layoutA ? AudioDataType.file_tone_ac3_eARC_layout_a : AudioDataType.file_tone_ac3_eARC_layout_b;
+                dt = layoutA ? AudioDataType.file_tone_ac3_61937_layout_a : AudioDataType.file_tone_ac3_61937_layout_b;
             }
             else if (f == AudioCodingType.DTS)
             {
-                dt = layoutA ? AudioDataType.file_tone_dts_eARC_layout_a : AudioDataType.file_tone_dts_eARC_layout_b;
+                dt = layoutA ? AudioDataType.file_tone_dts_61937_layout_a : AudioDataType.file_tone_dts_61937_layout_b;
             }
             tester.SwitchToPhyModeAudio(dt);
 
@@ -204,11 +196,11 @@ namespace eARCBasic.Test_Cases
             public int param1;
             public string description;
 
-            public TestParam(int p0, int p1, string d)
+            public TestParam(int param0, int param1, string description)
             {
-                param0 = p0;
-                param1 = p1;
-                description = d;
+                this.param0 = param0;
+                this.param1 = param1;
+                this.description = description;
             }
         };
 
@@ -274,7 +266,7 @@ namespace eARCBasic.Test_Cases
 
                                 // Payload 64 sent by the sink as a command is treated as the
                                 // <RETRY> that the DUT returns for the injected packet.
-                                if (p.From == PayloadFlags.SINK && p.Type == PayloadFlags.CMD && p.Payload == 64)
+                                if (p.From == PacketFrom.PF_RX && p.Type == PacketType.PT_CMD && p.Payload == 64)
                                 {
                                     DDCPacket packet2resend, reResentPacket;
                                     long dt;

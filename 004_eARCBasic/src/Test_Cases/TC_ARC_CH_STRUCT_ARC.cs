@@ -588,7 +588,7 @@ namespace eARCBasic.Test_Cases
 				return TestResult.SKIPPED;
 			}
 			AudioCA testCA = CdfParseHelper.GetCdfMaxCA(ref cdf);
-			if (testCA == AudioCA.CA_Unknown)
+			if (testCA == AudioCA.CA_2_0_CH)
 			{
 				tester.Log("CDF_EARC_CHANNEL_ALLOCATION_LIST does not list any formats beyond 2.0, SKIP this test.");
 				return TestResult.SKIPPED;
@@ -599,7 +599,7 @@ namespace eARCBasic.Test_Cases
 			//
 			List<AudioSF> sfs = new List<AudioSF>();
 			AudioSF sfnch = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_Nch_Basic);
-			if (sfnch != AudioSF.SF_Unknown)
+			if (sfnch != AudioSF.SF_NONE)
 			{
 				sfs.Add(sfnch);
 			}
@@ -607,7 +607,7 @@ namespace eARCBasic.Test_Cases
 			// The LPCM rate is added only when it differs from the basic rate, so sfs holds zero,
 			// one or two distinct rates; with zero the loop never runs and the test returns
 			// PASSED.
-			if (sfnchLpcm != sfnch && sfnchLpcm != AudioSF.SF_Unknown)
+			if (sfnchLpcm != sfnch && sfnchLpcm != AudioSF.SF_NONE)
 			{
 				sfs.Add(sfnchLpcm);
 			}

@@ -97,12 +97,12 @@ namespace eARCBasic.Test_Cases
                 // LPCM rate if it differs. The list can be empty, in which case only the 20/24-bit
                 // block below can run.
                 AudioSF a_sf2 = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_Nch_Basic);
-                if (a_sf2 != AudioSF.NULL)
+                if (a_sf2 != AudioSF.SF_NONE)
                 {
                     sfs.Add(a_sf2);
                 }
                 AudioSF a_sf = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_2ch_Lpcm);
-                if (a_sf != a_sf2 && a_sf != AudioSF.NULL)
+                if (a_sf != a_sf2 && a_sf != AudioSF.SF_NONE)
                 {
                     sfs.Add(a_sf);
                 }

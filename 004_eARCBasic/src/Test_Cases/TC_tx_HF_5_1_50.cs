@@ -121,7 +121,7 @@ namespace eARCBasic.Test_Cases
                                             if (pktIndex + 1 == ddcTransaction.Data.Count)
                                             {
                                                 // this Packet is last in this transaction
-                                                if (ddcPacket.pktPost.Type == TransFlagType.TFT_CMD)
+                                                if (ddcPacket.pktPost.Type == PacketType.PT_CMD)
                                                 {
                                                     // <READ> or <WRITE>
                                                     if ((ddcPacket.pktPost.Payload == 0x01) || (ddcPacket.pktPost.Payload == 0x02))

@@ -70,7 +70,7 @@ namespace eARCBasic.Test_Cases
                 // The fastest rate is added only when it differs from 48 kHz and is not NULL, so
                 // that no rate runs twice.
                 AudioSF fastest16 = CdfParseHelper.GetCdfSF(ref cdf, CdfParseOption.Fastest_16ch_Lpcm);
-                if (fastest16 != sf_48 && fastest16 != AudioSF.NULL)
+                if (fastest16 != sf_48 && fastest16 != AudioSF.SF_NONE)
                 {
                     sfs.Add(fastest16);
                 }
