@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -134,6 +135,33 @@ namespace eARCBasic
             {
                 new MessageBoxWin(this).ShowDialog();
             }));
+        }
+   
+        /// <summary>
+        /// A modal question on the log window's thread: Yes/No when yesNo, else OK/Cancel; true
+        /// for Yes or OK.
+        /// </summary>
+        private bool ShowQuestion(string instruction, bool yesNo)
+        {
+            bool answer = false;
+            ((RichTextBox)s_logwin).Dispatcher.Invoke(new Action(delegate
+            {
+                MessageBoxResult r = MessageBox.Show(instruction, "eARC Test Equipment", yesNo ? MessageBoxButton.YesNo : MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                answer = (r == MessageBoxResult.Yes || r == MessageBoxResult.OK);
+            }));
+            Log("{0} -> {1}", instruction, answer ? "Yes" : "No");
+            return answer;
+        }
+
+        private bool ShowChannelAllocation(string instruction, int allocMask)
+        {
+            bool answer = false;
+            ((RichTextBox)s_logwin).Dispatcher.Invoke(new Action(delegate
+            {
+                answer = UserQueryDialog.ChannelAllocDialog.Ask(instruction, allocMask);
+            }));
+            Log("{0} -> {1}", instruction, answer ? "Yes" : "No");
+            return answer;
         }
     }
 }
