@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using eARCBasic.Interfaces;
+using eARCBasic.Test_Cases;
 
 namespace eARCBasic
 {
@@ -148,6 +150,48 @@ namespace eARCBasic
             print_log(String.Format("TE version: {0}\r\n", g_TE_VERSION));
             print_log(String.Format("{0} TE System Timer:{1}ms\r\n", g_mode, System.DateTime.Now.Ticks / 10000));
             return 0;
+        }
+
+        /// <summary>
+        /// Runs the Rx test case named by funcIndx (RxFunc_Indx) with the tester as eARC TX and
+        /// returns its TestResult as a number.
+        /// </summary>
+        public uint TE_CallRxFunc(uint funcIndx, string dir, uint timeOut)
+        {
+            return CallTestCase(((RxFunc_Indx)funcIndx).ToString());
+        }
+
+        /// <summary>
+        /// Runs the Tx test case named by funcIndx (TxFunc_Indx) with the tester as eARC RX and
+        /// returns its TestResult as a number.
+        /// </summary>
+        public uint TE_CallTxFunc(uint funcIndx, string excel_file_name, uint otp_num, uint init_call)
+        {
+            return CallTestCase(((TxFunc_Indx)funcIndx).ToString());
+        }
+
+        /// <summary>
+        /// The RxFunc_Indx / TxFunc_Indx names are the TC method names. An entry with no test case
+        /// and a test case that throws are logged and give FAILED.
+        /// </summary>
+        private uint CallTestCase(string name)
+        {
+            print_log(String.Format("{1,-4}{0}\r\n", name, ""));
+            MethodInfo testCase = typeof(TC).GetMethod(name, BindingFlags.Public | BindingFlags.Static);
+            if (testCase == null)
+            {
+                Log("Error: there is no test case {0}", name);
+                return (uint)TestResult.FAILED;
+            }
+            try
+            {
+                return (uint)(TestResult)testCase.Invoke(null, new object[] { this, this });
+            }
+            catch (TargetInvocationException e)
+            {
+                Log("Error: {0} stopped: {1}", name, e.InnerException.Message);
+                return (uint)TestResult.FAILED;
+            }
         }
 
         public uint fpgaVerValue

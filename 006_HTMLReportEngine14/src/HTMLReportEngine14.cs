@@ -1,6 +1,50 @@
 namespace HTMLReportEngine14
 {
     /// <summary>
+    /// Result of one trial or of a whole test item. The modules cast the same code to this and to
+    /// eARCBasic.Test_Cases.TestResult, so the values follow its order (PASSED = 0 ... NULL = 5);
+    /// the names are what ToString() gives and what the modules compare with ("Passed", ...).
+    /// Incomplete stands for TestResult.NULL: not run, or no result yet.
+    /// </summary>
+    public enum _Test_Result
+    {
+        Passed = 0,
+        Warning = 1,
+        Failed = 2,
+        Skipped = 3,
+        Inconclusive = 4,
+        Incomplete = 5
+    }
+
+
+    /// <summary>
+    /// One column of the report table: the DataTable column to read and the header to show.
+    /// </summary>
+    public class Field
+    {
+        private string _fieldname;
+        private string _headername;
+
+        public Field(string fieldName, string headerName)
+        {
+            _fieldname = fieldName;
+            _headername = headerName;
+        }
+
+        public string FieldName
+        {
+            get { return _fieldname; }
+            set { _fieldname = value; }
+        }
+        public string HeaderName
+        {
+            get { return _headername; }
+            set { _headername = value; }
+        }
+    }
+
+
+    /// <summary>
     /// One trial slot: its result and two log file paths; a fresh or reset slot holds Incomplete
     /// and null paths.
     /// </summary>
