@@ -50,39 +50,39 @@ namespace Modules.eARCRx
 
             //Group1: HFR5_2_20
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_20, TimeOut=0},                       
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_20, TimeOut=0},                       
             };
             //Group1: HFR5_2_21
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                        new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_21, TimeOut=0},               
+                        new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_21, TimeOut=0},               
             };
             //Group1: HFR5_2_22
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_22, TimeOut=0},    
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_22, TimeOut=0},    
             };
             //Group1: HFR5_2_53
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_53, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_53, TimeOut=0},   
             };
             //Group1: HFR5_2_23
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_23, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_23, TimeOut=0},   
             };
             //Group1: HFR5_2_24
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_24, TimeOut=0},     
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_24, TimeOut=0},     
             };
             //Group1: HFR5_2_25
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_25, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_25, TimeOut=0},   
             };
             //Group1: HFR5_2_26
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_26, TimeOut=0},    
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_26, TimeOut=0},    
             };
             //Group1: HFR5_2_27
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                        new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_27, TimeOut=0},       
+                        new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_27, TimeOut=0},       
             };
 
             //Group2: Audio Tests Header
@@ -90,62 +90,62 @@ namespace Modules.eARCRx
 
             //Group2: HFR5_2_29
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_29, TimeOut=0},  
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_29, TimeOut=0},  
             };
             //Group2: HFR5_2_30
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_30, TimeOut=0},        
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_30, TimeOut=0},        
             };
 
             //Group3: HFR5_2_54
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_54, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_54, TimeOut=0},   
             };
             //Group3: HFR5_2_55
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_55, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_55, TimeOut=0},   
             };
             //Group3: HFR5_2_28
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_28, TimeOut=0},  
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_28, TimeOut=0},  
             };
             //Group3: HFR5_2_40
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_40, TimeOut=0},   
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_40, TimeOut=0},   
             };
 
             //Group3: HFR5_2_31
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_31, TimeOut=0},           
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_31, TimeOut=0},           
             };
             //Group3: HFR5_2_52
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_52, TimeOut=0},         
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_52, TimeOut=0},         
             };
 
             //Group4: HFR5_2_33
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_33, TimeOut=0},       
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_33, TimeOut=0},       
             };
             //Group4: HFR5_2_34
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_34, TimeOut=0},         
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_34, TimeOut=0},         
             };
             //Group4: HFR5_2_35
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_35, TimeOut=0},           
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_35, TimeOut=0},           
             };
             //Group4: HFR5_2_56
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_56, TimeOut=0},          
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_56, TimeOut=0},          
             };
             //Group4: HFR5_2_32
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_32, TimeOut=0},          
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_32, TimeOut=0},          
             };
             //Group4: HFR5_2_41
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_41, TimeOut=0},        
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_41, TimeOut=0},        
             };
 
             //Group5: Capability Header
@@ -153,19 +153,19 @@ namespace Modules.eARCRx
 
             //Group5: HFR5_2_36
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_36, TimeOut=0},      
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_36, TimeOut=0},      
             };
             //Group5: HFR5_2_37
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_37, TimeOut=0},      
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_37, TimeOut=0},      
             };
             //Group5: HFR5_2_39
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_39, TimeOut=0},     
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_39, TimeOut=0},     
             };
             //Group5: HFR5_2_50
             ItemFunc[InitTestItems[i++].ItemName] = new ItemsFunc[]{
-                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.HFR5_2_50, TimeOut=0},      
+                     new ItemsFunc() {Dir="rx", Func_Indx=RxFunc_Indx.rx_HF_5_2_50, TimeOut=0},      
             };
             #endregion
         }
@@ -786,11 +786,10 @@ namespace Modules.eARCRx
             }
 
             // Checked only after TE initialization, so a bad dut still initializes the hardware
-            // and returns 1 without release() or resetting the Start button. The message names
-            // "source" although the accepted values are "sink" and "repeater".
+            // and returns 1 without release() or resetting the Start button.
             if ((dut != "sink") && (dut != "repeater"))
             {
-                TE_core.print_log(string.Format("You have to choose between \"source\" or \"repeater\"\r\n"));
+                TE_core.print_log(string.Format("You have to choose between \"sink\" or \"repeater\"\r\n"));
                 return 1;
             }
 
@@ -800,7 +799,7 @@ namespace Modules.eARCRx
             {
                 if (InitTestItems[i].IsSelected == true)
                 {
-                    NavigationView.SetResult(i, Test_Cases.TestResult.E_NOT_TEST);
+                    NavigationView.SetResult(i, eARCBasic.Test_Cases.TestResult.NULL);
                     InitTestItems[i].TestResult = "Incomplete";
                 }
             }
@@ -844,7 +843,7 @@ namespace Modules.eARCRx
 
 
             int num = 0;
-            _Test_Result trialResult = _Test_Result.E_BLOCK;
+            _Test_Result trialResult = _Test_Result.Incomplete;
             for (int i = 0; i < InitTestItems.Length; i++)
             {
                 if (ItemFunc.ContainsKey(InitTestItems[i].ItemName))
@@ -892,7 +891,7 @@ namespace Modules.eARCRx
                             }
 
                             //Report Content: 
-                            trialResult = _Test_Result.E_BLOCK;
+                            trialResult = _Test_Result.Incomplete;
 
                             TE_core.createlogfile(string.Format(InitTestItems[i].ItemName + "_{0}.txt", iter + 1));
 
@@ -920,7 +919,7 @@ namespace Modules.eARCRx
                             TE_core.print_result(string.Format("\r\n"));
 
                             //realize for result use
-                            NavigationView.SetResult(i, (Test_Cases.TestResult)return_val);
+                            NavigationView.SetResult(i, (eARCBasic.Test_Cases.TestResult)return_val);
 
                             // The casts assume TE_CallRxFunc returns a value defined in
                             // _Test_Result; any other code prints as its number.
@@ -954,11 +953,11 @@ namespace Modules.eARCRx
 
                         //Total result
                         if (InitTestItems[i].TestResult == "Passed")
-                            trialResult = _Test_Result.E_PASS;
+                            trialResult = _Test_Result.Passed;
                         else if (InitTestItems[i].TestResult == "Failed")
-                            trialResult = _Test_Result.E_FAIL;
+                            trialResult = _Test_Result.Failed;
                         else if (InitTestItems[i].TestResult == "Warning")
-                            trialResult = _Test_Result.E_WARNING;
+                            trialResult = _Test_Result.Warning;
 
                         report.SetTotalResult(InitTestItems[i].ID, trialResult);
                         SetStatusText(InitTestItems[i].ItemName + " test is finished");

@@ -19,6 +19,7 @@ using Microsoft.Practices.Prism.Events;
 using HTMLReportEngine14;
 using Modules.eARCTx.Views;
 using eARCBasic;
+using TestItems = Modules.eARCRx.TestItems;
 using System.Windows.Documents;
 using Infrastructure.Extensions;
 
@@ -440,46 +441,46 @@ namespace Modules.eARCTx
             idlIdx++;
             // Every case has one function with OTP "0". run_tx reads OTP as a hexadecimal string,
             // so a value such as "1F" becomes 31.
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_20, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_21, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_22, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_23, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_50, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_55, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_24, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_25, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_26, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_20, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_21, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_22, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_23, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_50, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_55, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_24, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_25, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_26, OTP = "0" } };
 
             // Skips the "Audio Tests" header at index 10.
             idlIdx++;
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_28, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_29, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_56, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_58, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_59, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_27, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_40, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_30, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_32, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_33, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_57, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_60, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_61, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_34, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_31, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_41, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_28, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_29, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_56, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_58, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_59, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_27, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_40, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_30, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_32, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_33, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_57, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_60, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_61, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_34, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_31, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_41, OTP = "0" } };
 
 
             // Skips the "Capability and Others" header at index 28.
             idlIdx++;
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_35, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_36, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_37, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_38, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_39, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_51, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_62, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.HFR51_52, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_35, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_36, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_37, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_38, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_39, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_51, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_62, OTP = "0" } };
+            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_52, OTP = "0" } };
 
         }
 
@@ -885,7 +886,7 @@ namespace Modules.eARCTx
             // has already been done.
             if ((dut != "source") && (dut != "repeater"))
             {
-                TE_core.print_log(string.Format("You have to choose between \"sink\" or \"repeater\"\r\n"));
+                TE_core.print_log(string.Format("You have to choose between \"source\" or \"repeater\"\r\n"));
                 return 1;
             }
 
@@ -896,7 +897,7 @@ namespace Modules.eARCTx
                 if (InitTestItems[itemIdx].IsSelected == true)
                 {
                     // Update rsult icon
-                    NavigationView.SetResult(itemIdx, eARCBasic.Test_Cases.TestResult.Incomplete);
+                    NavigationView.SetResult(itemIdx, eARCBasic.Test_Cases.TestResult.NULL);
                     InitTestItems[itemIdx].TestResult = "Incomplete";
                 }
             }

@@ -59,14 +59,14 @@ namespace Modules.eARCRx.Views
                 // ordinals for PASS, WARN, FAIL, SKIP and INCONCLUSIVE.
                 uri = new Uri[5];
                 bitmap = new BitmapImage[5];
-                uri[(int)TestResult.PASS] = new Uri(Environment.CurrentDirectory + @"/Images/pass.png");
-                bitmap[(int)TestResult.PASS] = new BitmapImage(uri[(int)TestResult.PASS]);
-                uri[(int)TestResult.WARN] = new Uri(Environment.CurrentDirectory + @"/Images/warn.png");
-                bitmap[(int)TestResult.WARN] = new BitmapImage(uri[(int)TestResult.WARN]);
-                uri[(int)TestResult.FAIL] = new Uri(Environment.CurrentDirectory + @"/Images/fail.png");
-                bitmap[(int)TestResult.FAIL] = new BitmapImage(uri[(int)TestResult.FAIL]);
-                uri[(int)TestResult.SKIP] = new Uri(Environment.CurrentDirectory + @"/Images/skip.png");
-                bitmap[(int)TestResult.SKIP] = new BitmapImage(uri[(int)TestResult.SKIP]);
+                uri[(int)TestResult.PASSED] = new Uri(Environment.CurrentDirectory + @"/Images/pass.png");
+                bitmap[(int)TestResult.PASSED] = new BitmapImage(uri[(int)TestResult.PASSED]);
+                uri[(int)TestResult.WARNING] = new Uri(Environment.CurrentDirectory + @"/Images/warn.png");
+                bitmap[(int)TestResult.WARNING] = new BitmapImage(uri[(int)TestResult.WARNING]);
+                uri[(int)TestResult.FAILED] = new Uri(Environment.CurrentDirectory + @"/Images/fail.png");
+                bitmap[(int)TestResult.FAILED] = new BitmapImage(uri[(int)TestResult.FAILED]);
+                uri[(int)TestResult.SKIPPED] = new Uri(Environment.CurrentDirectory + @"/Images/skip.png");
+                bitmap[(int)TestResult.SKIPPED] = new BitmapImage(uri[(int)TestResult.SKIPPED]);
                 uri[(int)TestResult.INCONCLUSIVE] = new Uri(Environment.CurrentDirectory + @"/Images/inconclusive.png");
                 bitmap[(int)TestResult.INCONCLUSIVE] = new BitmapImage(uri[(int)TestResult.INCONCLUSIVE]);
                 
@@ -96,7 +96,7 @@ namespace Modules.eARCRx.Views
                             chkbox[i].Indeterminate += new RoutedEventHandler(HandleThirdState);
                             chkbox[i].BorderBrush = Brushes.LightGray;
                             img[i] = new Image();
-                            img[i].Source = bitmap[(int)TestResult.PASS];
+                            img[i].Source = bitmap[(int)TestResult.PASSED];
                             dkpanel[i].Children.Add(img[i]);
                             dkpanel[i].Children.Add(chkbox[i]);
                             cntP[i] = new ContentPresenter();
@@ -125,7 +125,7 @@ namespace Modules.eARCRx.Views
                             else
                                 chkbox[i].BorderBrush = Brushes.LightGray;
                             img[i] = new Image();
-                            img[i].Source = bitmap[(int)TestResult.PASS];
+                            img[i].Source = bitmap[(int)TestResult.PASSED];
                             dkpanel[i].Children.Add(img[i]);
                             dkpanel[i].Children.Add(chkbox[i]);
                             cntP[i] = new ContentPresenter();
@@ -149,7 +149,7 @@ namespace Modules.eARCRx.Views
                             chkbox[i].Indeterminate += new RoutedEventHandler(HandleThirdState);
                             chkbox[i].BorderBrush = Brushes.LightGray;
                             img[i] = new Image();
-                            img[i].Source = bitmap[(int)TestResult.PASS];
+                            img[i].Source = bitmap[(int)TestResult.PASSED];
                             dkpanel[i].Children.Add(img[i]);
                             dkpanel[i].Children.Add(chkbox[i]);
                             cntP[i] = new ContentPresenter();
@@ -250,7 +250,7 @@ namespace Modules.eARCRx.Views
         }
 
         /// <summary>
-        /// TestResult.None clears the item back to its untested look. Any other value must be one
+        /// TestResult.NULL clears the item back to its untested look. Any other value must be one
         /// of the five indexed results.
         /// </summary>
         public static void SetResult(int ItmIndx, TestResult ResultStatus)
@@ -263,7 +263,7 @@ namespace Modules.eARCRx.Views
                 {
                     if (ItmIndx < pModule.Length)
                     {
-                        if (ResultStatus != TestResult.None)
+                        if (ResultStatus != TestResult.NULL)
                         {
                             img[ItmIndx].Source = bitmap[(int)ResultStatus];
                             img[ItmIndx].Visibility = System.Windows.Visibility.Visible;
@@ -272,7 +272,7 @@ namespace Modules.eARCRx.Views
                         else
                         {
                             img[ItmIndx].Visibility = System.Windows.Visibility.Hidden;
-                            img[ItmIndx].Source = bitmap[(int)TestResult.PASS];
+                            img[ItmIndx].Source = bitmap[(int)TestResult.PASSED];
                             chkbox[ItmIndx].BorderBrush = Brushes.LightGray;
                         }
                     }
@@ -282,7 +282,7 @@ namespace Modules.eARCRx.Views
             {
                 if (ItmIndx < pModule.Length)
                 {
-                    if (ResultStatus != TestResult.None)
+                    if (ResultStatus != TestResult.NULL)
                     {
                         img[ItmIndx].Source = bitmap[(int)ResultStatus];
                         img[ItmIndx].Visibility = System.Windows.Visibility.Visible;
@@ -291,7 +291,7 @@ namespace Modules.eARCRx.Views
                     else
                     {
                         img[ItmIndx].Visibility = System.Windows.Visibility.Hidden;
-                        img[ItmIndx].Source = bitmap[(int)TestResult.PASS];
+                        img[ItmIndx].Source = bitmap[(int)TestResult.PASSED];
                         chkbox[ItmIndx].BorderBrush = Brushes.LightGray;
                     }
                 }

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using System.Threading;
 using eARCBasic;
+using Interfaces = eARCBasic.Interfaces;
 using System.IO;
 using Registry = Microsoft.Win32.Registry;
 using RegistryKey = Microsoft.Win32.RegistryKey;

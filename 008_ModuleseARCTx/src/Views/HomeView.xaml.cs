@@ -218,7 +218,7 @@ namespace Modules.eARCTx.Views
                     _Settings.CompanyName = value;
                     // Identity fields ask for summary index 2, while the remaining fields use
                     // index 1.
-                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(2));
+                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
                         TE_Core.CompanyName = value;
@@ -244,7 +244,7 @@ namespace Modules.eARCTx.Views
                 set
                 {
                     _Settings.DeviceType = value;
-                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(2));
+                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
                         TE_Core.DeviceType = value;
@@ -270,7 +270,7 @@ namespace Modules.eARCTx.Views
                 set
                 {
                     _Settings.ModelNumber = value;
-                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(2));
+                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
                         TE_Core.ModelNumber = value;
@@ -296,7 +296,7 @@ namespace Modules.eARCTx.Views
                 set
                 {
                     _Settings.ProductDescription = value;
-                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(2));
+                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
                         TE_Core.ProductDescription = value;
@@ -322,7 +322,7 @@ namespace Modules.eARCTx.Views
                 set
                 {
                     _Settings.DeviceVersion = value;
-                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(2));
+                    eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
                         TE_Core.DeviceVersion = value;
