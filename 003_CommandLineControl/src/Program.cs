@@ -282,7 +282,7 @@ namespace CommandLineControl
                         TE_core.Reset();
                         // Only the Rx side calls ConfigureCapabilities before connecting, and this
                         // happens after Reset.
-                        TE_core.ConfigureCapabilities(7u, 8u);
+                        TE_core.ConfigureCapabilities(7, 8);
                         ConnectionTimingConfigsRx connectConfig = new ConnectionTimingConfigsRx();
 
                         connectConfig.audio_check_only = (paramList[0] == 0) ? true : false;
@@ -324,7 +324,7 @@ namespace CommandLineControl
 
             byte value = 0;
             int startTime = System.Environment.TickCount;
-            TE_core.FXintf.SalzburgI2cRead((byte)devId, (byte)offset, ref value);
+            TE_core.FXintf.SalzburgI2cRead((byte)devId, (byte)offset, out value);
             // A call lasting longer than 2000 ms is taken as a failed read, because the read call
             // returns no status. TickCount differences stay correct across its wrap-around as long
             // as the gap is under about 24 days.
