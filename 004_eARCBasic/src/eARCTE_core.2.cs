@@ -11,7 +11,6 @@ namespace eARCBasic
     {
         private StringBuilder g_result_buf = new StringBuilder("", 1000);
         private StreamWriter RESULT_FILE;
-        private StreamWriter LOG_FILE;
         /// <summary>
         /// The log window (a RichTextBox) given to eARCTE_init, or null.
         /// </summary>
@@ -45,25 +44,12 @@ namespace eARCBasic
             return 0;
         }
 
+        /// <summary>
+        /// Log and result text go to the same window and file.
+        /// </summary>
         public void print_log(string des)	// user defined
         {
-            if (g_realtime_log == true)
-            {
-                if (s_logwin != null)
-                {
-                    AppendToLogWindow(string.Format("{0}{1}", g_result_buf, des));
-                }
-                // LOG_FILE and RESULT_FILE are the same writer, so both streams go into one file.
-                if (LOG_FILE != null)
-                {
-                    LOG_FILE.Write(string.Format("{0}{1}", g_result_buf, des));
-                }
-                g_result_buf.Clear();
-            }
-            else
-            {
-                g_result_buf.Append(des);
-            }
+            print_result(des);
         }
 
         private void AppendToLogWindow(string text)
@@ -82,7 +68,6 @@ namespace eARCBasic
                 RESULT_FILE.Close();
                 RESULT_FILE = null;
             }
-            LOG_FILE = null;
             g_result_buf.Clear();
         }
 
@@ -122,7 +107,6 @@ namespace eARCBasic
 
             RESULT_FILE = new StreamWriter(Path.Combine(LogDirectory, LogfileName), false);	// Overwrite
             RESULT_FILE.AutoFlush = true;
-            LOG_FILE = RESULT_FILE;
         }
 
         /// <summary>

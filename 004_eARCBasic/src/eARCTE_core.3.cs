@@ -91,6 +91,7 @@ namespace eARCBasic
             CaptureDecoder.DecodeMessages(ref g_capBits);
             if (RESULT_FILE != null && LogfileName != "")
             {
+                GetCaptureCecMessages();
                 CaptureDecoder.SaveDecodeResult(ref g_capBits, ref g_hpdBits, ref g_cecBits, Path.Combine(LogPath, LogDir, Path.GetFileNameWithoutExtension(LogfileName) + "_capture.txt"));
             }
         }

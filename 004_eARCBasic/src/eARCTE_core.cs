@@ -48,7 +48,6 @@ namespace eARCBasic
                 RESULT_FILE = new StreamWriter(Path.Combine(resultDir, logfile), false);
                 RESULT_FILE.AutoFlush = true;
             }
-            LOG_FILE = RESULT_FILE;
             // The extra window is used only in source mode and only when it is given.
             s_logwin = ((mode == "source") && (logWinEx != null)) ? logWinEx : logWin;
 

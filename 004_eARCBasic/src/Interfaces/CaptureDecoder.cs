@@ -561,7 +561,6 @@ namespace eARCBasic.Interfaces
 
                 if (!timeInHlfTgl && !timeInFullTgl)
                 {
-                    firstHalfClk = false;
                     preambleCount = 0;
                     syncCnt = 0;
                     syncBitCnt = 0;
@@ -576,6 +575,7 @@ namespace eARCBasic.Interfaces
                     {
                         malformedBitsIndexes.Add(i - 2);
                     }
+                    firstHalfClk = false;
                     continue;
                 }
 
