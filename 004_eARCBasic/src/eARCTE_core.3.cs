@@ -21,7 +21,7 @@ namespace eARCBasic
         private List<CaptureBits> g_capBits = new List<CaptureBits>();
         private List<CaptureBits> g_hpdBits = new List<CaptureBits>();
         private List<CaptureBits> g_cecBits = new List<CaptureBits>();
-        private long g_capStartTime;
+        private bool g_capDecoded;
 
         #region board access
         private byte SalzRead(byte page, byte offset)
@@ -80,14 +80,17 @@ namespace eARCBasic
 
         /// <summary>
         /// Reads the new common-mode and HPD edges and decodes the whole capture since the last
-        /// RestartCapture. The capture is also saved beside the log, in the text form
-        /// CaptureViewer opens.
+        /// RestartCapture, unless no edge came since the last decode. The capture is also saved
+        /// beside the log, in the text form CaptureViewer opens.
         /// </summary>
         private void DecodeCapture()
         {
+            int edges = g_capBits.Count + g_hpdBits.Count;
             // The common-mode capture has no length register: the done register holds the count.
             ReadEdges(FpgaRegs.EARC_CAP_DONE, FpgaRegs.EARC_CAP_DATA, g_capBits);
             ReadEdges(FpgaRegs.EARC_HPD_LEN, FpgaRegs.EARC_HPD_DATA, g_hpdBits);
+            if (g_capDecoded && edges == g_capBits.Count + g_hpdBits.Count) return;
+            g_capDecoded = true;
             CaptureDecoder.DecodeMessages(ref g_capBits);
             if (RESULT_FILE != null && LogfileName != "")
             {
@@ -136,7 +139,7 @@ namespace eARCBasic
                 FXintf.wregWrite(FpgaRegs.EARC_CEC_LEN, 0);
                 g_cecBits.Clear();
             }
-            g_capStartTime = ((long)FXintf.wregRead(FpgaRegs.EARC_STR_TIME_H) << 32) | FXintf.wregRead(FpgaRegs.EARC_STR_TIME_L);
+            g_capDecoded = false;
             FXintf.wregWrite(FpgaRegs.EARC_CAP_STOP, 0);
         }
 
@@ -338,18 +341,18 @@ namespace eARCBasic
         #endregion
 
         /// <summary>
-        /// Reads the DUT's Capabilities Data Structure (device 0xA0) through the tester's reads;
-        /// true when the decoder found it in the capture.
+        /// Reads the DUT's Capabilities Data Structure (device 0xA0) through the tester's reads,
+        /// which GetCapsAndStatus then finds in the capture; true when every read was done.
         /// </summary>
         public bool ReadCapabilityRegs()
         {
             byte data;
             for (int offset = 0; offset < 256; offset++)
             {
-                if (!ReadPhyPacket(SpecValues.E_EDID_ID, (byte)offset, out data)) return false;
+                if (FXintf.SalzburgI2cRead(SpecValues.E_EDID_ID, (byte)offset, out data) != 0) return false;
             }
-            DecodeCapture();
-            return CaptureDecoder.DecodeCapsAndStatus(ref g_capBits) != null;
+            Log("TE <READ> 0x{0:x2}/0x00..0xff", SpecValues.E_EDID_ID);
+            return true;
         }
 
         #region channel status sample rates

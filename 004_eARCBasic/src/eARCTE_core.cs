@@ -22,7 +22,6 @@ namespace eARCBasic
         private string g_mode = "";
         private uint g_fpgaVerValue;
         private bool g_CommandLineMode;
-        private bool g_CheckingVideo;
         private List<string> g_UsbScanList = new List<string>();
         private int g_SelectedScanItem;
 
@@ -207,11 +206,10 @@ namespace eARCBasic
         }
 
         /// <summary>
-        /// Marks whether the running item also checks the video output (item flag "O").
+        /// Logs whether the running item also checks the video output (item flag "O").
         /// </summary>
         public void SetCheckingVideo(bool en)
         {
-            g_CheckingVideo = en;
             print_log(String.Format("Checking video: {0}\r\n", en ? "O" : "X"));
         }
 
