@@ -56,7 +56,7 @@ namespace Modules.eARCRx.Views
                 cntP = new ContentPresenter[pModule.Length];
 
                 // Icons are indexed by (int)TestResult, so the five slots must match the enum's
-                // ordinals for PASS, WARN, FAIL, SKIP and INCONCLUSIVE.
+                // ordinals for PASSED, WARNING, FAILED, SKIPPED and INCONCLUSIVE.
                 uri = new Uri[5];
                 bitmap = new BitmapImage[5];
                 uri[(int)TestResult.PASSED] = new Uri(Environment.CurrentDirectory + @"/Images/pass.png");
@@ -163,7 +163,7 @@ namespace Modules.eARCRx.Views
                             break;
                     }
                 }
-                // Icons are hidden until SetResult reports a result; the PASS bitmap is only a
+                // Icons are hidden until SetResult reports a result; the PASSED bitmap is only a
                 // placeholder.
                 for (int j = 0; j < pModule.Length; j++)
                 {
@@ -447,12 +447,13 @@ namespace Modules.eARCRx.Views
             }
             for (int i = 0; i < pModule.Length; i++)
             {
-                // These three IDs are forced to disabled and unchecked after every change, so a
-                // parent check can never leave them selected.
+                // These three IDs are forced to disabled, unchecked and unselected after every
+                // change, so a parent check can never leave them selected.
                 if ((pModule[i].ID == 0x215) || (pModule[i].ID == 0x20C) || (pModule[i].ID == 0x20D))
                 {
                     chkbox[i].IsEnabled = false;
                     chkbox[i].IsChecked = false;
+                    pModule[i].IsSelected = false;
                 }
                 chkbox[i].Checked += HandleChecked;
                 chkbox[i].Unchecked += HandleUnchecked;

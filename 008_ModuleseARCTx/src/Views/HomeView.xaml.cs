@@ -216,8 +216,6 @@ namespace Modules.eARCTx.Views
                 set
                 {
                     _Settings.CompanyName = value;
-                    // Identity fields ask for summary index 2, while the remaining fields use
-                    // index 1.
                     eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     if (TE_Core != null)
                     {
