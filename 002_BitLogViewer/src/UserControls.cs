@@ -427,7 +427,7 @@ namespace BitLogViewer
       }
 
       
-      // Any drawing error is shown in a message box rather than left to escape the paint handler.
+      // Any drawing error is shown as text on the control rather than left to escape the paint handler.
       try
       {
         // draw BITS group
@@ -463,7 +463,7 @@ namespace BitLogViewer
         }
 
         if (_showHighlightBits)
-          for (int j = 0; j < bitsHighlight.Count; j += 4)
+          for (int j = 0; j + 3 < bitsHighlight.Count; j += 4)
           {
             e.Graphics.DrawLine(new Pen(_colorHlBits), bitsHighlight[j], bitsHighlight[j + 1]);
             e.Graphics.DrawLine(new Pen(_colorHlBits), bitsHighlight[j + 1], bitsHighlight[j + 2]);
@@ -554,7 +554,7 @@ namespace BitLogViewer
         }
 
         if (_showHighlightBits)
-          for (int j = 0; j < bitsHighlight3.Count; j += 4)
+          for (int j = 0; j + 3 < bitsHighlight3.Count; j += 4)
           {
             e.Graphics.DrawLine(new Pen(_colorHlBits), bitsHighlight3[j], bitsHighlight3[j + 1]);
             e.Graphics.DrawLine(new Pen(_colorHlBits), bitsHighlight3[j + 1], bitsHighlight3[j + 2]);
@@ -564,7 +564,7 @@ namespace BitLogViewer
       }
       catch (Exception ex)
       {
-        MessageBox.Show(ex.Message);
+        e.Graphics.DrawString(ex.Message, this.Font, new SolidBrush(_colorHlBits), Point.Empty);
       }
     }
   }
