@@ -33,6 +33,8 @@ namespace eARC.Tests
       core.FXintf.wregWrite(0x8406, 0x5A);   // EARC_FPGA_VER
       Assert.Equal(0u, core.init(""));
       Assert.Equal(0x5Au, core.fpgaVerValue);
+      core.FXintf.wregWrite(0x805, 0x20);   // DDC status, an address without bit 15
+      Assert.Equal(0x20u, core.FXintf.wregRead(0x805));
 
       core.createlogfile("item_1.txt");
       core.print_log("log line\r\n");

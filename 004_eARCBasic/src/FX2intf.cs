@@ -207,8 +207,8 @@ namespace eARCBasic
         public uint wregRead(uint addr)
         {
             int data = 0;
-            // Only addresses with bit 15 set reach the device; any other address reads as 0
-            // without touching hardware.
+            // Addresses with bit 15 set are masked to the low 16 bits; any other address is
+            // passed to the device as is.
             if ((addr & 0x8000) != 0)
             {
                 // Reads pass only the low 16 bits of the address, while wregWrite passes the full
@@ -218,20 +218,21 @@ namespace eARCBasic
             }
             else
             {
-                return 0;
+                pertXwRegReadSD(g_DevHandle, (int)addr, ref data);
+                return (uint)data;
             }
         }
 
         public uint wregWrite(uint addr, uint data)
         {
-            // Writes to addresses without bit 15 are dropped and report 0.
+            // Writes pass the full address whether or not bit 15 is set.
             if ((addr & 0x8000) != 0)
             {
                 uint retVal = (uint)pertXwRegWriteSD(g_DevHandle, (int)addr, (int)data);
                 return retVal;
             }
             else
-                return 0;
+                return (uint)pertXwRegWriteSD(g_DevHandle, (int)addr, (int)data);
         }
 
         public uint ddc_write(byte dev_addr, byte reg_offset, byte data)
