@@ -221,7 +221,7 @@ namespace eARCBasic.Interfaces
                 }
                 
                 // Each line is a 64-bit binary literal with suffix and trailing comma.
-                str += "uul,";
+                str += "ull,";
                 sw.WriteLine(str);
             }
 
