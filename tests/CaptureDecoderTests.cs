@@ -41,7 +41,7 @@ namespace eARC.Tests
       return top10 << 6 | r << 1;
     }
 
-    const int Cmd = 0x200, Read = Cmd | 1, Ack = Cmd | 4, Cont = Cmd | 0x10, Stop = Cmd | 0x20;
+    const int Cmd = 0x200, Read = Cmd | 1, Write = Cmd | 2, Ack = Cmd | 4, Cont = Cmd | 0x10, Stop = Cmd | 0x20;
     // Heartbeat read of device 0x74 offset 0xD0: TX and RX packets alternate, the sink answers 0x09.
     static readonly int[] Heartbeat = { Read, Ack, 0x74, Ack, 0xD0, Ack, Cont, 0x09, Stop, Ack };
 
@@ -145,6 +145,18 @@ namespace eARC.Tests
       Assert.Equal(0xD0, msgs[1].Packets[0].Offset);
       Assert.True(msgs[2].Packets[0].RxTimeout);
       Assert.False(msgs[2].Packets[0].Completed);
+    }
+
+    [Fact]
+    public void WrittenValueOneIsDataNotANewCommand()
+    {
+      // Heartbeat write of 0x01: the data byte equals the Read code but is no command, so no side timed out.
+      Decode(Exchange(new[] { Write, Ack, 0x74, Ack, 0xD1, Ack, 0x01, Ack, Stop, Ack }));
+      DDCTransaction hb = CaptureDecoder.GetDecodeMessages()[1].Packets[0];
+      Assert.Equal((TransType.TT_HB_WRITE, 1), (hb.Type, (int)hb.Value));
+      Assert.True(hb.Completed);
+      Assert.False(hb.RxTimeout || hb.TxTimeout);
+      Assert.DoesNotContain(CaptureDecoder.GetDecodePackets(), p => p.IsTimeoutPkt);
     }
   }
 }

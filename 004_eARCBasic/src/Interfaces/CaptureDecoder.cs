@@ -361,7 +361,7 @@ namespace eARCBasic.Interfaces
                                 // The previous Tx packet was not Stop and Tx moved on to a new
                                 // command, so the reply at this index is flagged. The continue
                                 // skips the end-of-list check.
-                                if(packets[i+1].Payload == 1 || packets[i+1].Payload == 2) // Tx send new command
+                                if(packets[i+1].Type == PacketType.PT_CMD && (packets[i+1].Payload == 1 || packets[i+1].Payload == 2)) // Tx send new command
                                 {
                                     txTimeout = true;
                                     packets[i].IsTimeoutPkt = true;
@@ -971,7 +971,7 @@ namespace eARCBasic.Interfaces
                             CapsAndStatus.blocks.Add(new CapsBlock(curByte, length, dataBlock));
                             if(j == capsBytesArray.Count )
                             {
-                                CapsAndStatus.endMarkerInvalid = false;
+                                CapsAndStatus.endMarkerInvalid = true;
                             }
                         }
                         break;
