@@ -280,12 +280,12 @@ namespace eARCBasic.Test_Cases
                             // Average interval outside the THeartBeat range only downgrades the
                             // iteration to WARNING; a later FAILED in the same iteration can still
                             // overwrite it.
-                            tmp_result = TestResult.WARNING;
+                            if (tmp_result == TestResult.PASSED) { tmp_result = TestResult.WARNING; }
                         }
                         else if (heart_beat_time_in_ms < SpecValues.THeartBeat.Minimum)
                         {
                             tester.Log("WARN : Heart-Beat interval average time is measured = {0:0.00}ms, < THeartBeat{{min}} = [{1}]ms", heart_beat_time_in_ms, SpecValues.THeartBeat.Minimum);
-                            tmp_result = TestResult.WARNING;
+                            if (tmp_result == TestResult.PASSED) { tmp_result = TestResult.WARNING; }
                         }
                         walk++;
                     } while (walk + 6 < heart_beat_times.Count);
@@ -299,9 +299,9 @@ namespace eARCBasic.Test_Cases
                 if (firstHPDFalling != -1)
                 { tester.Log("Error : DUT drops HPD while in eARC Mode."); tmp_result = TestResult.FAILED; }
 
-                // An iteration result other than PASSED replaces the overall result, so a later
-                // WARNING can replace an earlier FAILED.
-                if (tmp_result != TestResult.PASSED) { ret = tmp_result; } 
+                // An iteration result other than PASSED replaces the overall result, unless an
+                // earlier iteration already FAILED.
+                if (tmp_result != TestResult.PASSED) { if (ret != TestResult.FAILED) { ret = tmp_result; } } 
                 else { tester.Log("{0} messages checked pass.", messages.Count); }
             }
 
@@ -447,10 +447,16 @@ namespace eARCBasic.Test_Cases
                 return TestResult.FAILED;
             }
 
+            if (cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A.Count < 2)
+            {
+                tester.Log("Error : CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A is undefined.");
+                return TestResult.FAILED;
+            }
+
             tester.Reset();
-            // Both LOWEST_BITRATE entries [0] and [1], and HIGHEST_BITRATE [1] below, are indexed
-            // directly; the check above still lets an empty LOWEST list through when AC3 or DTS
-            // support is set.
+            // Both LOWEST_BITRATE entries [0] and [1] below are indexed directly; the check above
+            // makes sure the list holds at least two entries. HIGHEST_BITRATE [1] is read only when
+            // its format is tested, which needs a whole descriptor.
             tester.ConfigureCapabilities(cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[0], 1);
 
             TestResult ret = TestResult.PASSED;
@@ -464,8 +470,7 @@ namespace eARCBasic.Test_Cases
             if (ct1 != AudioCodingType.ReferStreamHeader) { testlist.Add(ct1); listsf.Add(sf0); };
 
             AudioCodingType ct2 = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutA);
-            AudioSF sf1 = CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1]);
-            if (ct2 != ct1 && ct2 != AudioCodingType.ReferStreamHeader) { testlist.Add(ct2); listsf.Add(sf1); }
+            if (ct2 != ct1 && ct2 != AudioCodingType.ReferStreamHeader) { testlist.Add(ct2); listsf.Add(CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1])); }
 
             int i = 0;
             foreach (var ct in testlist)
