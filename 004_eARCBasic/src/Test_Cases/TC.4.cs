@@ -302,7 +302,7 @@ namespace eARCBasic.Test_Cases
             if (numOfBlocks > 1 && xk_ext_exists != false)
             {
                 // 4th block
-                for (int i = 256; i < 4 * 128; ++i)
+                for (int i = 256; i < Math.Min(4 * 128, edidData.Count); ++i)
                 {
                     fixEdidData[i - 256] = edidData[i];
                 }
