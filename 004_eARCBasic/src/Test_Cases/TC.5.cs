@@ -593,6 +593,12 @@ namespace eARCBasic.Test_Cases
             // Reset eTester
             tester.Reset();
 
+            if (cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A.Count() < 2)
+            {
+                tester.Log("Error : CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A is not defined.");
+                return TestResult.FAILED;
+            }
+
             bool HasWARN = false;
             TestResult overall = TestResult.PASSED;
             var cat_compress = new List<AudioCodingType>();
@@ -609,11 +615,11 @@ namespace eARCBasic.Test_Cases
                 cat_sample.Add(sflow);
             }
             var cathgh = CdfParseHelper.GetCdfCompressType(ref cdf, CdfParseOptionCompress.Fastest_LayoutA);
-            var sfhgh = CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A.ElementAt(1));
             if ((cathgh != catlow) && (cathgh != AudioCodingType.ReferStreamHeader))
             {
                 cat_compress.Add(cathgh);
-                cat_sample.Add(sfhgh);
+                // Only a tested highest-bitrate format has its descriptor read.
+                cat_sample.Add(CdfParseHelper.GetAudioSFSupported(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A.ElementAt(1)));
             }
             int sample = 0;
             foreach (var cai in cat_compress)
