@@ -596,14 +596,13 @@ namespace eARCBasic.Test_Cases
             }
 
 
-            // Here the test fails when mute cannot be controlled, but the mute procedure below
-            // still runs anyway.
+            // When mute cannot be controlled, the mute procedure below is skipped and the result
+            // is left as it is.
             if (cdf.CDF_EARC_OP_CAN_CONTROL_MUTE == false)
             {
                 tester.Log("DUT's cdf value CDF_EARC_OP_CAN_CONTROL_MUTE is \"N\", skip mute steps.");
-                testResult = TestResult.FAILED;
             }
-            if (CheckTxMuteProcedure(ref tester, "CDF_EARC_OP_CONTROL_AUDIO_PROC", cdf.CDF_EARC_OP_CONTROL_AUDIO_PROC) == TestResult.FAILED)
+            else if (CheckTxMuteProcedure(ref tester, "CDF_EARC_OP_CONTROL_AUDIO_PROC", cdf.CDF_EARC_OP_CONTROL_AUDIO_PROC) == TestResult.FAILED)
             {
                 testResult = TestResult.FAILED;
             }
