@@ -177,7 +177,7 @@ namespace eARCBasic.Test_Cases
 
                                 // Reject a block whose declared length runs past the payload. The
                                 // index reads below depend on this check for their bounds.
-                                if ((j + exttaglength + payloadlength) <= block.payload.Count)
+                                if ((j + payloadlength + 1) <= block.payload.Count)
                                 {
                                     if (tag == 0x07 && (exttag == 0x13 || exttag == 0x11))
                                     {
@@ -349,11 +349,11 @@ namespace eARCBasic.Test_Cases
                                     result = TestResult.FAILED;
                                 }
 
-                                // Move to the next header: 1 header byte, plus the extended tag
-                                // byte if present, plus the declared length. For example, at j = 0
+                                // Move to the next header: 1 header byte plus the declared length,
+                                // which already counts the extended tag byte. For example, at j = 0
                                 // with header 0x23, the next header is at j = 4. The step happens
                                 // even after an overflow error, so the loop always ends.
-                                j = j + exttaglength + payloadlength + 1;
+                                j = j + payloadlength + 1;
                             }
                             break;
 
@@ -362,9 +362,9 @@ namespace eARCBasic.Test_Cases
                             // Add this point, we know SLD exists.
                             SLDBfound = true;
 
-                            // The loop trusts block.length against payload.Count. A length larger
-                            // than the received payload would index past the end.
-                            for (int i = 0; i < block.length; i++)
+                            // The loop stops at the shorter of block.length and payload.Count. A
+                            // shortage is reported by the descriptor checks below.
+                            for (int i = 0; i < block.length && i < block.payload.Count; i++)
                             {
                                 sldbBytes.Add(block.payload[i]);
                             }
@@ -669,8 +669,8 @@ namespace eARCBasic.Test_Cases
         private static int GetMaxPcmCCInCdf(List<byte> cdfValues)
         {
             int retValue = 0;
-            // Every starting offset is read, not only multiples of 3.
-            for (int i = 0; i + 2 < cdfValues.Count; i++)
+            // Only starting offsets that are multiples of 3 are read.
+            for (int i = 0; i + 2 < cdfValues.Count; i += 3)
             {
                 byte byte1 = cdfValues[i + 0];
                 byte byte2 = cdfValues[i + 1];
