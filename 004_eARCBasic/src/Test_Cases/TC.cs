@@ -360,6 +360,11 @@ namespace eARCBasic.Test_Cases
                     }
                 } // i
 
+                if (!check_retry)
+                {
+                    tester.Log("Error : DUT does not send <RETRY> for the Test Packet");
+                    result2 = TestResult.FAILED;
+                }
             }
 
             // A failed connection setup overrides the iteration results, but the iterations still
