@@ -113,7 +113,7 @@ namespace eARCBasic.Test_Cases
 				tester.Log("Error : DUT does not read Capability Data Structure during this 2nd period.");
 				res = TestResult.FAILED;
 			}
-			else if (rs.Edid_Msg_Index < rs.CapConf1to0_Msg_Index)
+			else if (rs.CapConf1to0_Msg_Index == -1 || rs.Edid_Msg_Index < rs.CapConf1to0_Msg_Index)
 			{
 				tester.Log("Error : DUT starts to read the Capability Data Structure before it sets its CAP_CHNG_CONF to \"0\".");
 				res = TestResult.FAILED;
