@@ -257,7 +257,11 @@ namespace eARCBasic.Test_Cases
                 if ( !cdf.CDF_EARC_SUPPORTS_20BIT_AUDIO_AT_BASIC_AUDIO_RATES && !cdf.CDF_EARC_SUPPORTS_24BIT_AUDIO_AT_BASIC_AUDIO_RATES )
                 {
                     // When neither 20-bit nor 24-bit is supported the wide-sample block is
-                    // skipped, and csMismatchWarn is never turned into WARNING on this path.
+                    // skipped.
+                    if (suggestionExist && (finalResult == TestResult.PASSED))
+                    {
+                        return TestResult.WARNING;
+                    }
                     return finalResult;
                 }
 
