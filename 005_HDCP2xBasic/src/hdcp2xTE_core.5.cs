@@ -569,8 +569,8 @@ namespace HDCP2xBasic
             }
 
             uint rc = 0;
-            // 1B_01 is called with init_call 1, so the sink is initialised again inside it.
-            if ((rc = sink_1B_01(excel_file_name, otp_num, 1)) != 0) return rc;
+            // 1B_01 is called with init_call 0, so the setup above is kept.
+            if ((rc = sink_1B_01(excel_file_name, otp_num, 0)) != 0) return rc;
             // After the first full pass, a reauth request is sent. The second authentication and
             // list exchange must then succeed as well.
             if ((rc = send_REAUTH_REQ()) != 0) return rc;
