@@ -197,7 +197,7 @@ namespace HDCP2xBasic
             }
             else
             {
-                return 0;
+                return Error_wait_connected_3C_25;
 
             }
 
