@@ -438,9 +438,8 @@ namespace HDCP2xBasic
             FXintf.wregWrite(dev.regbase + RXMSGID_BUF_DATA_ADDR, int_enable);
             do
             {
-                // This exit only sets loop. The read of the buffer size below overwrites loop, so
-                // the loop ends here only if that read is nonzero or an interrupt branch sets loop
-                // again.
+                // This exit sets loop. The read of the buffer size below is ORed into loop, so
+                // the exit set here is kept.
                 if (check_video_encrypted != 0 && ((FXintf.wregRead(dev.regbase + S_RADDR) >> SR_HDCP_ENCRYPT_EN) & 0x1) == 1)	// HDCP_ENCRYPT_EN
                 {
                     return_val = Error_hdcp_disable;
@@ -451,7 +450,7 @@ namespace HDCP2xBasic
 				ulong intr_val = FXintf.interruptRead();             // interrupt bd indicated included
 
 				// It should be here for checking of REAUTH is needed before receiving msg
-				loop = FXintf.wregRead(dev.regbase + RXMSGID_BUF_SIZE_ADDR);	// icurrent int_enable bit is removed from buffer when read
+				loop |= FXintf.wregRead(dev.regbase + RXMSGID_BUF_SIZE_ADDR);	// icurrent int_enable bit is removed from buffer when read
 
                 // Order sets precedence when several bits are set at once: REAUTH_REQ, then
                 // timeout, then disconnect, then the done flag. Only the first match decides
