@@ -324,7 +324,7 @@ namespace HDCP2xBasic
                         }
                         else if (((data >> 8) & 0x1) == 0x1)
                         {
-                            if (print_line_cnt != 0)
+                            if (print_line_cnt != 0 || payload_cnt != 0)
                             {
                                 print_log(string.Format("({0})\r\n{1}\r\n", payload_cnt, str));
                                 bCfgReady = false;
