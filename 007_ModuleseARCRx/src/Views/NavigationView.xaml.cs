@@ -232,7 +232,7 @@ namespace Modules.eARCRx.Views
             bool bFinished = false;
             if (img[0].Dispatcher.Thread != Dispatcher.CurrentDispatcher.Thread)
             {
-                img[0].Dispatcher.BeginInvoke(new Action(() =>
+                img[0].Dispatcher.Invoke(new Action(() =>
                 {
                     // An IsOutVideo value of "X" marks cases that expect no video, so the question
                     // is phrased to match.
@@ -335,7 +335,7 @@ namespace Modules.eARCRx.Views
             bool bFinished = false;
             if (img[0].Dispatcher.Thread != Dispatcher.CurrentDispatcher.Thread)
             {
-                img[0].Dispatcher.BeginInvoke(new Action(() =>
+                img[0].Dispatcher.Invoke(new Action(() =>
                 {
                     msgboxret = Xceed.Wpf.Toolkit.MessageBox.Show(showinfo, pModule[index].ItemName, MessageBoxButton.YesNo, MessageBoxImage.Information);
                     bFinished = true;
