@@ -194,10 +194,9 @@ namespace Modules.eARCRx.Views
                 {
                     return _Settings.SW_VERSION;
                 }
-                // The incoming value is discarded, so this property is read-only in effect; only
-                // the summary is refreshed.
                 set
                 {
+                    _Settings.SW_VERSION = value;
                     eARCRxModule.SettingInfo(_Settings.GetSettingsInfo(2));
                     eARCRxModule.SetIsGenerateReport(_Settings.IsGenerateReport());
                 }
@@ -1325,7 +1324,7 @@ namespace Modules.eARCRx.Views
                 }
                 // A new worker is created only when none exists or the previous one has finished
                 // or been aborted, so at most one test run thread is started from here at a time.
-                if (thrd == null || thrd.ThreadState == ThreadState.Stopped || thrd.ThreadState == ThreadState.Aborted)
+                if (thrd == null || (thrd.ThreadState & (ThreadState.Stopped | ThreadState.Aborted)) != 0)
                 {
                     thrd = new Thread(ThreadFunc);
                     // Marking the thread as background means it does not keep the process alive
