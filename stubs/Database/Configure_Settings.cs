@@ -28,7 +28,7 @@ namespace Database
         }
 
         public string TE_VERSION { get; set; } = "";
-        public string SW_VERSION { get; } = "";
+        public string SW_VERSION { get; set; } = "";
         /// <summary>Iterations per test item; 0 would run nothing, so the default is 1.</summary>
         public uint Repeat_Times { get; set; } = 1;
 

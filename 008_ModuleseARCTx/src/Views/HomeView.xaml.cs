@@ -167,8 +167,9 @@ namespace Modules.eARCTx.Views
                 }
                 set
                 {
-                    // The summary and report flag are refreshed here without any field being
-                    // assigned.
+                    // The store is assigned first, then the summary and report flag are
+                    // refreshed.
+                    _Settings.SW_VERSION = value;
                     eARCTxModule.SettingInfo(_Settings.GetSettingsInfo(1));
                     eARCTxModule.SetIsGenerateReport(_Settings.IsGenerateReport());
                 }
@@ -1495,7 +1496,7 @@ namespace Modules.eARCTx.Views
 
                 // A new thread is created only when none exists or the last one has stopped or
                 // been aborted. This keeps two runs from overlapping.
-                if (thrd == null || thrd.ThreadState == System.Threading.ThreadState.Stopped || thrd.ThreadState == System.Threading.ThreadState.Aborted)
+                if (thrd == null || (thrd.ThreadState & (System.Threading.ThreadState.Stopped | System.Threading.ThreadState.Aborted)) != 0)
                 {
                     thrd = new Thread(ThreadFunc);
                     // As a background thread, it does not keep the process alive after the window
