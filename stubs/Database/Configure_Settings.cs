@@ -1,4 +1,4 @@
-// Stand-in for the host shell's settings profile Database.Configure_Settings (and the DatabaseModel namespace): the values the 007/008 property grids edit, held in memory.
+// Stand-in for the host shell's settings profile Database.Configure_Settings (and the DatabaseModel namespace): the values the Rx/Tx modules' property grids edit, held in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,7 +9,7 @@ using System.Text;
 
 namespace DatabaseModel
 {
-    // Imported by 007 (eARCRxModule) but nothing in it is used; the namespace only has to exist.
+    // Imported by Modules.eARCRx (eARCRxModule) but nothing in it is used; the namespace only has to exist.
     internal static class NamespaceDoc { }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the host shell's assembly Infrastructure: the module base class, the region names, the navigation-type registration and the DemoView page base that 007/008 use.
+// Stand-in for the host shell's assembly Infrastructure: the module base class, the region names, the navigation-type registration and the DemoView page base that the Rx/Tx modules use.
 using System;
 using System.Windows.Controls;
 using Microsoft.Practices.Prism.Modularity;
@@ -65,7 +65,7 @@ namespace Infrastructure.Controls
     }
 }
 
-// Imported by 007/008 but nothing in them is used; the namespaces only have to exist.
+// Imported by the Rx/Tx modules but nothing in them is used; the namespaces only have to exist.
 namespace Infrastructure.Events { internal static class NamespaceDoc { } }
 namespace Infrastructure.Model { internal static class NamespaceDoc { } }
 namespace Infrastructure.Models { internal static class NamespaceDoc { } }

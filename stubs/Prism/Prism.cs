@@ -3,19 +3,19 @@ using System;
 
 namespace Microsoft.Practices.Prism
 {
-    // Imported by 008 (HomeView) but nothing in it is used; the namespace only has to exist.
+    // Imported by Modules.eARCTx (HomeView) but nothing in it is used; the namespace only has to exist.
     internal static class NamespaceDoc { }
 }
 
 namespace Microsoft.Practices.Prism.Commands
 {
-    // Imported by 008 (eARCTxModule) but nothing in it is used.
+    // Imported by Modules.eARCTx (eARCTxModule) but nothing in it is used.
     internal static class NamespaceDoc { }
 }
 
 namespace Microsoft.Practices.Prism.Events
 {
-    // Imported by 008 (eARCTxModule) but nothing in it is used.
+    // Imported by Modules.eARCTx (eARCTxModule) but nothing in it is used.
     internal static class NamespaceDoc { }
 }
 

@@ -48,6 +48,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 
 namespace Xceed.Wpf.Toolkit.Zoombox
 {
-    // Imported by 007 (eARCRxModule) but nothing in it is used; the namespace only has to exist.
+    // Imported by Modules.eARCRx (eARCRxModule) but nothing in it is used; the namespace only has to exist.
     internal static class NamespaceDoc { }
 }

@@ -2,7 +2,7 @@
 /*
  * Build: gcc -shared -fPIC -o libpertx.so pertx.c
  *
- * Only the functions that the project's code calls through [DllImport("pertx")] (004 FX2intf.cs, 003 Program.cs) are here.
+ * Only the functions that the project's code calls through [DllImport("pertx")] (eARCBasic FX2intf.cs, CommandLineControl Program.cs) are here.
  * Boards:    PERTX_BOARDS boards (unset or not a number: 1; 0: none), named "pertX-0", "pertX-1", ...
  * Handles:   non-zero; 0 means no handle. Several handles may point at the same board and share its state.
  * Registers: 65536 per board (address & 0xFFFF), 32-bit, all 0 at start; a read gives back what was written.

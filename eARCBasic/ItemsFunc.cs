@@ -1,7 +1,7 @@
 namespace eARCBasic
 {
     /// <summary>
-    /// One TE function that a Tx test item runs (008_ModuleseARCTx's ItemFunc table): the direction,
+    /// One TE function that a Tx test item runs (Modules.eARCTx's ItemFunc table): the direction,
     /// the function passed to eARCTE_core.TE_CallTxFunc, and its OTP number as hexadecimal text
     /// ("0", "1F"), which the module parses before the call.
     /// </summary>

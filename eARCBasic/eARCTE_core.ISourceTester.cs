@@ -14,7 +14,7 @@ namespace eARCBasic
     /// </summary>
     public partial class eARCTE_core : ISourceTester
     {
-        // Register 0x8559 is not in FpgaRegs: it is the app config register that 003's
+        // Register 0x8559 is not in FpgaRegs: it is the app config register that CommandLineControl's
         // StopSalzbrugFW uses, bit 0 stops the Salzburg FW.
         private const uint RX_SALZ_APP_CFG = 0x8559;
         private const int RX_SALZ_STOP_MS = 50;
@@ -449,7 +449,7 @@ namespace eARCBasic
 
         /// <summary>
         /// true stops the Salzburg FW (bit 0 of FPGA register 0x8559), false lets it run; then
-        /// 50 ms before the next access, as 003's StopSalzbrugFW.
+        /// 50 ms before the next access, as CommandLineControl's StopSalzbrugFW.
         /// </summary>
         public void stopSalzburg(bool en)
         {
