@@ -928,7 +928,7 @@ namespace eARCBasic
         }
 
         //mem_diff
-        public uint AHB_diff_mem(uint ahb_sel, uint r0addr, uint r1addr, uint byte_cnt, uint word_swap = 0, uint byte_swap = 0, uint not_prUInt32 = 0)
+        public uint AHB_diff_mem(uint ahb_sel, uint r0addr, uint r1addr, uint byte_cnt, uint word_swap = 0, uint byte_swap = 0, uint not_print = 0)
         {
             uint i = 0;
             byte[] ary0 = new byte[byte_cnt];
@@ -942,7 +942,7 @@ namespace eARCBasic
             {
                 if (ary0[i] != ary1[i])
                 {
-                    if (not_prUInt32 == 0)
+                    if (not_print == 0)
                         g_hdcp2xTE_core.print_result(string.Format("Error({0}): Diff during {1}'th compare R0(0x{2:X}) R1(0x{3:X})\r\n", System.Reflection.MethodBase.GetCurrentMethod().Name, i, ary0[i], ary1[i]));
                     return 1;
                 }
@@ -1294,29 +1294,29 @@ namespace eARCBasic
             if (data[126] == 0x03)//3EDID_512byteのデータ 
             {
                 //3EDIDの場合は、2[0000_0010]と3[0000_0011]の2つのデータを確認する 
-                byte[] tekitouData = new byte[256];
+                byte[] extensionData = new byte[256];
                 // Segment pointer 1 with offset 0 selects the bytes after the first 256, so 256
                 // more give 512 in total for three extensions.
                 int extensionStructure = 0x1;
-                pertXDdcSw_ReadBurst_segment(g_DevHandle, slvAddr, extensionStructure, offset, tekitouData, 256);
+                pertXDdcSw_ReadBurst_segment(g_DevHandle, slvAddr, extensionStructure, offset, extensionData, 256);
                 //Byte配列2つを合流して、テンポラリに保存して返却 
                 byte[] edidData = new byte[512];
                 Buffer.BlockCopy(data, 0, edidData, 0, data.Length);
-                Buffer.BlockCopy(tekitouData, 0, edidData, data.Length, 256);
+                Buffer.BlockCopy(extensionData, 0, edidData, data.Length, 256);
                 return new List<byte>(edidData);
             }
             else if (data[126] == 0x02)//2EDID_384byteのデータ
             {
                 //2EDIDの場合は、3を読む 
-                byte[] tekitouData = new byte[128];
+                byte[] extensionData = new byte[128];
                 int extensionStructure = 0x1;
                 // With two extensions only one more 128-byte block follows, so 256 + 128 = 384
                 // bytes are returned.
-                pertXDdcSw_ReadBurst_segment(g_DevHandle, slvAddr, extensionStructure, offset, tekitouData, 128);
+                pertXDdcSw_ReadBurst_segment(g_DevHandle, slvAddr, extensionStructure, offset, extensionData, 128);
                 byte[] edidData = new byte[384];
                 Buffer.BlockCopy(data, 0, edidData, 0, data.Length);
                 //Byte配列2つを合流して、テンポラリに保存して返却 
-                Buffer.BlockCopy(tekitouData, 0, edidData, data.Length, 128);
+                Buffer.BlockCopy(extensionData, 0, edidData, data.Length, 128);
                 return new List<byte>(edidData);
             }
             //2,3のどちらでもなければ　結合せず、返却 
