@@ -112,7 +112,7 @@ namespace eARCBasic.Interfaces
                         bFinished = true;
                     }
 
-                    ulong T7;
+                    ulong crc;
                     if (!lPcmMode)
                     {
                         // In this branch the sample is bit-reversed and packed above an 8-bit
@@ -122,10 +122,10 @@ namespace eARCBasic.Interfaces
                         B24 <<= 8; // audio content
                         B24 |= uBits[i / 2] << 1;
                         B24 |= csBits[i / 2];
-                        T7 = CaptureDecoder.CrcCalc((ulong)B24, 24, 449) & 0xFF; // CRC calculation
+                        crc = CaptureDecoder.CrcCalc((ulong)B24, 24, 449) & 0xFF; // CRC calculation
                         // Regroups to 27 bits: the top 16 bits move up by 3, the 8-bit CRC sits at
                         // bits 3..10, and the low 3 bits of the packed word stay at the bottom.
-                        B24 = ((B24 & 0xFFFF00) << 3) | (int)(T7 << 3) | (B24 & 0x7);
+                        B24 = ((B24 & 0xFFFF00) << 3) | (int)(crc << 3) | (B24 & 0x7);
                     }
                     else
                     {
@@ -143,16 +143,16 @@ namespace eARCBasic.Interfaces
                     {
                         // For j = 26 this tests bit 56, the lowest preamble bit; later steps test
                         // the symbol written on the previous pass.
-                        bool T63 = (A64_Base & (1L << (56 - ((26 - j) * 2)))) != 0;
-                        bool T64 = ((B24 & (1 << j)) != 0);
-                        int T65 = T64 ? (T63 ? 1 : 2) : (T63 ? 0 : 3);
-                        A64_Base |= (long)T65 << (56 - ((26 - j) * 2) - 2);
+                        bool prevBit = (A64_Base & (1L << (56 - ((26 - j) * 2)))) != 0;
+                        bool dataBit = ((B24 & (1 << j)) != 0);
+                        int symbol = dataBit ? (prevBit ? 1 : 2) : (prevBit ? 0 : 3);
+                        A64_Base |= (long)symbol << (56 - ((26 - j) * 2) - 2);
                     }
                     
                     // The final symbol is chosen from bit 2, the last bit written by the loop
                     // above.
-                    bool T60 = (A64_Base & 0x04) != 0;
-                    A64_Base |= T60 ? 0L : 2L;
+                    bool lastBit = (A64_Base & 0x04) != 0;
+                    A64_Base |= lastBit ? 0L : 2L;
                     RawBits.Add(A64_Base);
                 }
             }

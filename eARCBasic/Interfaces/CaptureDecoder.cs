@@ -61,20 +61,20 @@ namespace eARCBasic.Interfaces
             sw.WriteLine("bytes:");
             for (int i = 0; i < ddcPackets.Count; i++)
             {
-                string dddStr = "";
+                string packetStr = "";
                 if(ddcPackets[i].Type == PacketType.PT_COMMA)
                 {
-                    dddStr = "Comma";
+                    packetStr = "Comma";
                 }
                 else if(ddcPackets[i].Type == PacketType.PT_CMD)
                 {
-                    dddStr = GetDdcCmdString(ddcPackets[i].Payload);
+                    packetStr = GetDdcCmdString(ddcPackets[i].Payload);
                 }
                 else
                 {
-                    dddStr = string.Format("{0:X2}", ddcPackets[i].Payload);
+                    packetStr = string.Format("{0:X2}", ddcPackets[i].Payload);
                 }
-                sw.WriteLine(string.Format("{0} {1}", ddcPackets[i].startBit, dddStr));
+                sw.WriteLine(string.Format("{0} {1}", ddcPackets[i].startBit, packetStr));
             }
 
             sw.WriteLine("malformed bits:");

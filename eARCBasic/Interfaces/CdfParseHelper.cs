@@ -82,16 +82,16 @@ namespace eARCBasic.Interfaces
                         {
                             throw new Exception("CDF value CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A has bytes count != 3!");
                         }
-                        string llog = "";
-                        int llog2 = 0, llog3 = 0;
+                        string parseLog = "";
+                        int pcm2chCombo = 0, pcm8chCombo = 0;
                         // Only the coding type is needed here, so the log and the PCM combos are
                         // discarded.
                         compType = ParseSAD(cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[0],
                                             cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1],
                                             cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[2],
-                                            out llog,
-                                            out llog2,
-                                            out llog3);
+                                            out parseLog,
+                                            out pcm2chCombo,
+                                            out pcm8chCombo);
                     }
                     break;
                 case CdfParseOptionCompress.Fastest_LayoutA:
@@ -101,14 +101,14 @@ namespace eARCBasic.Interfaces
                         {
                             throw new Exception("CDF value CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A has bytes count != 3!");
                         }
-                        string llog = "";
-                        int llog2 = 0, llog3 = 0;
+                        string parseLog = "";
+                        int pcm2chCombo = 0, pcm8chCombo = 0;
                         compType = ParseSAD(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[0],
                                             cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[1],
                                             cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_A[2],
-                                            out llog,
-                                            out llog2,
-                                            out llog3);
+                                            out parseLog,
+                                            out pcm2chCombo,
+                                            out pcm8chCombo);
                     }
                     break;
                     
@@ -121,14 +121,14 @@ namespace eARCBasic.Interfaces
                         {
                             throw new Exception("CDF value CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B has bytes count != 3!");
                         }
-                        string llog = "";
-                        int llog2 = 0, llog3 = 0;
+                        string parseLog = "";
+                        int pcm2chCombo = 0, pcm8chCombo = 0;
                         compType = ParseSAD(cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[0],
                                             cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[1],
                                             cdf.CDF_EARC_LOWEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[2],
-                                            out llog,
-                                            out llog2,
-                                            out llog3);
+                                            out parseLog,
+                                            out pcm2chCombo,
+                                            out pcm8chCombo);
                     }
                     break;
                 case CdfParseOptionCompress.Fastest_LayoutB:
@@ -138,14 +138,14 @@ namespace eARCBasic.Interfaces
                         {
                             throw new Exception("CDF value CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B has bytes count != 3!");
                         }
-                        string llog = "";
-                        int llog2 = 0, llog3 = 0;
+                        string parseLog = "";
+                        int pcm2chCombo = 0, pcm8chCombo = 0;
                         compType = ParseSAD(cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[0],
                                             cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[1],
                                             cdf.CDF_EARC_HIGHEST_BITRATE_COMPRESSED_FORMAT_LAYOUT_B[2],
-                                            out llog,
-                                            out llog2,
-                                            out llog3);
+                                            out parseLog,
+                                            out pcm2chCombo,
+                                            out pcm8chCombo);
                     }
                     break;
                 default:
