@@ -517,7 +517,7 @@ namespace eARCBasic
             uint retVal = wregRead((uint)(ahb_sel + this.HRDATA));
             // The expected next read address moves on by 4, matching an auto-incrementing 32-bit
             // data port.
-            g_ahb_Raddr = (uint)(ahb_addr + 4);
+            g_ahb_Raddr = ahb_addr + 4;
             return retVal;
         }
         public uint AHBWrite(uint ahb_sel, uint ahb_addr, uint ahb_data)
@@ -525,7 +525,7 @@ namespace eARCBasic
             if (g_ahb_Waddr != ahb_addr || ahb_addr == 0)
                 wregWrite((uint)(ahb_sel + this.HWADDR), ahb_addr);
             wregWrite((uint)(ahb_sel + this.HWDATA32), ahb_data);
-            g_ahb_Waddr = (uint)(ahb_addr + 4);
+            g_ahb_Waddr = ahb_addr + 4;
             return 1;
         }
         public uint AHBWriteShort(uint ahb_sel, uint ahb_addr, uint ahb_data)
@@ -804,7 +804,7 @@ namespace eARCBasic
                 }
                 g_hdcp2xTE_core.print_log(string.Format("\r\n{0}: ", name));
                 byte[] tmp_array = new byte[byte_cnt];
-                AHB_read_array(ahb_sel, (uint)base_addr, byte_cnt, ref tmp_array);
+                AHB_read_array(ahb_sel, base_addr, byte_cnt, ref tmp_array);
                 swap(word_swap, byte_swap, ref tmp_array, byte_cnt);
 
                 uint cycle_size = (size == 32 ? byte_cnt / 4 : size == 16 ? byte_cnt / 2 : byte_cnt);
@@ -1111,8 +1111,8 @@ namespace eARCBasic
             uint ripByteCnt = 2;
             uint cmd_clear = 1, cmd_readburst = 2;
 
-            wregWrite(0x804, ripByteCnt | (cmd_readburst << 12) | ((uint)offsetAddr << 16));
-            wregWrite(0x804, ripByteCnt | (cmd_clear << 10) | (cmd_readburst << 12) | ((uint)offsetAddr << 16));
+            wregWrite(0x804, ripByteCnt | (cmd_readburst << 12) | (offsetAddr << 16));
+            wregWrite(0x804, ripByteCnt | (cmd_clear << 10) | (cmd_readburst << 12) | (offsetAddr << 16));
 
             retVal = check_ddc_status();
 

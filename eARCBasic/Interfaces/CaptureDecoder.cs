@@ -447,7 +447,7 @@ namespace eARCBasic.Interfaces
             // set, gx is XORed aligned so that its degree bit sits on i, which clears that bit.
             for (int i = dWidth + cW - 1; i >= cW; i--)
             {
-                if (((ulong)work & ((ulong)1 << i)) != 0)
+                if ((work & ((ulong)1 << i)) != 0)
                 {
                     work = work ^ (gx << (i - cW));
                 }

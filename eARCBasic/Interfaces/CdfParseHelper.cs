@@ -333,7 +333,7 @@ namespace eARCBasic.Interfaces
                 // Here the index comes from the low 5 bits of the entry's first byte, and each
                 // speaker sets one bit of a 32-bit mask. Duplicates set the same bit again, so
                 // they collapse.
-                spkIndex = (int)(spkByte & 0x1f) ;
+                spkIndex = spkByte & 0x1f ;
                 
                 spkByte4 = spkByte4 | (0x1 << spkIndex);
                 
@@ -404,9 +404,9 @@ namespace eARCBasic.Interfaces
             // sample-rate mask. b3 bits 2..0 are the bit-width mask, and b3 bits 7..3 are the
             // extended coding type, which is only meaningful when act is ExtCodeType.
             AudioCodingType act = (AudioCodingType)((b1>>3) & 0xf);
-            int cmax = (int)(b1 & 7) + 1;
-            int sf = (int)(b2 & 0x7f);
-            int bw2 = (int)(b3 & 0x7);
+            int cmax = (b1 & 7) + 1;
+            int sf = b2 & 0x7f;
+            int bw2 = b3 & 0x7;
             ExtAudioCodingType extCodeType = (ExtAudioCodingType)(b3>>3);
             
             parseLog += " > -- > \r\n";

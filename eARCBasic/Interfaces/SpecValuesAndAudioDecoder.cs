@@ -173,7 +173,7 @@ namespace eARCBasic.Interfaces
             channel_count = 0x0;
             cap_index = 0x0;
             // audio infor frame
-            aif = (Byte[])new Byte[7];
+            aif = new Byte[7];
 
             bits = new List<Boolean>();
         }
