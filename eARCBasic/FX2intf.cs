@@ -228,8 +228,7 @@ namespace eARCBasic
             // Writes pass the full address whether or not bit 15 is set.
             if ((addr & 0x8000) != 0)
             {
-                uint retVal = (uint)pertXwRegWriteSD(g_DevHandle, (int)addr, (int)data);
-                return retVal;
+                return (uint)pertXwRegWriteSD(g_DevHandle, (int)addr, (int)data);
             }
             else
                 return (uint)pertXwRegWriteSD(g_DevHandle, (int)addr, (int)data);
@@ -579,8 +578,7 @@ namespace eARCBasic
             g_ahb_Raddr = (uint)0;
             // Byte lanes are little-endian: for address 0x1003 the word at 0x1000 is read and
             // shifted right by 24.
-            uint retVal = ((AHBRead(ahb_sel, (ahb_addr & 0xFFFFFFFC)) >> (int)(8 * (ahb_addr % 4))) & 0xFF);
-            return retVal;
+            return ((AHBRead(ahb_sel, (ahb_addr & 0xFFFFFFFC)) >> (int)(8 * (ahb_addr % 4))) & 0xFF);
         }
 
         //I2C INTF
@@ -735,10 +733,8 @@ namespace eARCBasic
 
         public long get_timeUs()
         {
-            DateTime now = DateTime.Now;
             // Ticks are 100 ns, so dividing by 10 gives microseconds.
-            long wait_time = now.Ticks / 10;
-            return wait_time;
+            return DateTime.Now.Ticks / 10;
         }
         public void print_timeUs()
         {
@@ -1275,8 +1271,7 @@ namespace eARCBasic
             pertXI2cPathSelect(0);
             byte[] tmpData = new byte[1];
             tmpData[0] = data;
-            var retval =  (uint)pertXDdcSw_WriteBurst(g_DevHandle, slaveAddr, offset, tmpData, 1);
-            return retval;
+            return (uint)pertXDdcSw_WriteBurst(g_DevHandle, slaveAddr, offset, tmpData, 1);
         }
 
         public List<byte> BaseBoardEdidRead()

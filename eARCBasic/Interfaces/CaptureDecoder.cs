@@ -99,8 +99,7 @@ namespace eARCBasic.Interfaces
             // DecodeCECMessages must run first, or decodedCecMsgs is null here.
             for (int i = 0; i < decodedCecMsgs.Count; i++)
             {
-                string strDecoded = decodedCecMsgs[i].DecodedString;
-                sw.WriteLine(string.Format("{0} {1}", decodedCecMsgs[i].StartBitIndex, strDecoded));
+                sw.WriteLine(string.Format("{0} {1}", decodedCecMsgs[i].StartBitIndex, decodedCecMsgs[i].DecodedString));
             }
 
             sw.Close();
