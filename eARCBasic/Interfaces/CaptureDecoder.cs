@@ -36,13 +36,13 @@ namespace eARCBasic.Interfaces
         {
             switch (cmdValue)
             {
-                case 1: return "Read";
-                case 2: return "Write";
-                case 4: return "Ack";
-                case 8: return "Nack";
-                case 0x10: return "Cont";
-                case 0x20: return "Stop";
-                case 0x40: return "Retry";
+                case DDC_CMD.READ: return "Read";
+                case DDC_CMD.WRITE: return "Write";
+                case DDC_CMD.ACK: return "Ack";
+                case DDC_CMD.NACK: return "Nack";
+                case DDC_CMD.CONT: return "Cont";
+                case DDC_CMD.STOP: return "Stop";
+                case DDC_CMD.RETRY: return "Retry";
                 default: return "unknown";
             }
         }
@@ -297,16 +297,16 @@ namespace eARCBasic.Interfaces
                 {
                     // This assumes the transaction starts with its Read/Write command. Payload 4
                     // is the Ack code from GetDdcCmdString, counted here as nackCount.
-                    bool isRead = packets[0].Payload == 1;
+                    bool isRead = packets[0].Payload == DDC_CMD.READ;
                     int nackCount = 0;
                     for(int i = 0; i < packets.Count; i++)
                     {
-                        if(packets[i].Type == PacketType.PT_CMD && packets[i].Payload == 4)
+                        if(packets[i].Type == PacketType.PT_CMD && packets[i].Payload == DDC_CMD.ACK)
                         {
                             nackCount++;
                             // An Ack straight after Stop (0x20) marks the transaction as
                             // completed.
-                            if(i > 0 && packets[i-1].Type == PacketType.PT_CMD && packets[i - 1].Payload == 32)
+                            if(i > 0 && packets[i-1].Type == PacketType.PT_CMD && packets[i - 1].Payload == DDC_CMD.STOP)
                             {
                                 completed = true;
                             }
@@ -323,7 +323,7 @@ namespace eARCBasic.Interfaces
                         }
                         // In a read, the packet after a Cont (0x10) command carries the returned
                         // value. If there are several, the last one wins.
-                        if(isRead && i > 0 && packets[i - 1].Type == PacketType.PT_CMD && packets[i-1].Payload == 16)
+                        if(isRead && i > 0 && packets[i - 1].Type == PacketType.PT_CMD && packets[i-1].Payload == DDC_CMD.CONT)
                         {
                             packets[i].IsValue = true;
                             value = packets[i].Payload;
@@ -353,14 +353,14 @@ namespace eARCBasic.Interfaces
 
                         // Rx expect STOP from Tx, but not.
                         if (packets[i].From == PacketFrom.PF_RX && i > 0 
-                            && packets[i-1].Payload != 32)
+                            && packets[i-1].Payload != DDC_CMD.STOP)
                         {
                             if(i + 1 < packets.Count)
                             {
                                 // The previous Tx packet was not Stop and Tx moved on to a new
                                 // command, so the reply at this index is flagged. The continue
                                 // skips the end-of-list check.
-                                if(packets[i+1].Type == PacketType.PT_CMD && (packets[i+1].Payload == 1 || packets[i+1].Payload == 2)) // Tx send new command
+                                if(packets[i+1].Type == PacketType.PT_CMD && (packets[i+1].Payload == DDC_CMD.READ || packets[i+1].Payload == DDC_CMD.WRITE)) // Tx send new command
                                 {
                                     txTimeout = true;
                                     packets[i].IsTimeoutPkt = true;
@@ -377,27 +377,27 @@ namespace eARCBasic.Interfaces
 
                     // Device 0x74 with offsets 0xD0 to 0xD3 selects the heartbeat and eRX register
                     // accesses. Other 0x74 traffic counts as HDCP, and 0xA0 counts as EDID.
-                    if (isRead && devID == 0x74 && offID == 0xD0)
+                    if (isRead && devID == SpecValues.STATUS_ID && offID == SpecValues.SINK_STATUS_OFFSET)
                     {
                         return TransType.TT_HB_READ;
                     }
-                    else if (!isRead && devID == 0x74 && offID == 0xD1)
+                    else if (!isRead && devID == SpecValues.STATUS_ID && offID == SpecValues.SOURCE_STATUS_OFFSET)
                     {
                         return TransType.TT_HB_WRITE;
                     }
-                    else if(isRead && devID == 0x74 && offID == 0xD2)
+                    else if(isRead && devID == SpecValues.STATUS_ID && offID == SpecValues.ERX_OFFSET)
                     {
                         return TransType.TT_ERX_READ;
                     }
-                    else if (!isRead && devID == 0x74 && offID == 0xD3)
+                    else if (!isRead && devID == SpecValues.STATUS_ID && offID == SpecValues.ERX_REQ_OFFSET)
                     {
                         return TransType.TT_ERX_WRITE;
                     }
-                    else if (devID == 0x74)
+                    else if (devID == SpecValues.HDCP_ID)
                     {
                         return TransType.TT_HDCP;
                     }
-                    else if(devID == 0xA0)
+                    else if(devID == SpecValues.E_EDID_ID)
                     {
                         return TransType.TT_E_EDID;
                     }
@@ -816,7 +816,7 @@ namespace eARCBasic.Interfaces
                 {
                     // A Read (1) or Write (2) command starts a new transaction, so any packets
                     // collected before it are flushed first.
-                    if (ddcPackets[i].Payload == 1 || ddcPackets[i].Payload == 2)
+                    if (ddcPackets[i].Payload == DDC_CMD.READ || ddcPackets[i].Payload == DDC_CMD.WRITE)
                     {
                         if (ddcTransTemp.Count > 0)
                         {
@@ -918,7 +918,7 @@ namespace eARCBasic.Interfaces
                         for(int j = 0; j < ddcTrans[i].Data.Count; j++)
                         {
                             // Only data returned after a Cont command is taken as read content.
-                            bool extra = j > 0 && ddcTrans[i].Data[j - 1].Type == PacketType.PT_CMD && ddcTrans[i].Data[j - 1].Payload == 16 && ddcTrans[i].Data[j].Type == PacketType.PT_DATA;
+                            bool extra = j > 0 && ddcTrans[i].Data[j - 1].Type == PacketType.PT_CMD && ddcTrans[i].Data[j - 1].Payload == DDC_CMD.CONT && ddcTrans[i].Data[j].Type == PacketType.PT_DATA;
                             if (extra)
                             {
                                 capsBytesArray.Add(ddcTrans[i].Data[j].Payload);
