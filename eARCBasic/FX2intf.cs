@@ -764,8 +764,6 @@ namespace eARCBasic
         {
             etime = get_timeUs();
             long timediff = etime - stime;
-            //21.12.06 カスタム 23_nmFreqchange、DUT24_47Fail で経過時間算出時にオーバーフロー発生して、マイナス値返しちゃう
-            //応急処置として、マイナス値が返ってきたら、加算したる。
             if (timediff < 0)
             {
                 // A negative difference is shifted by the full DateTime tick range.
