@@ -502,7 +502,7 @@ namespace eARCBasic.Interfaces
                 bool timeInHlfTgl = currGap >= halfClkRange.Minimum && currGap <= halfClkRange.Maximum;
                 bool timeInFullTgl = currGap >= bitRange.Minimum && currGap <= bitRange.Maximum;
 
-                // syncCnt reaches 4 only through the IDLE path at 580. From here until the line
+                // syncCnt reaches 4 only through the IDLE path. From here until the line
                 // stays low for more than three bit times, or the capture ends, every edge is
                 // treated as part of a comma. Each comma bit is checked as half, half, full toggle
                 // through commaBitIdx % 3.

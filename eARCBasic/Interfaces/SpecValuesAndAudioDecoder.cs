@@ -626,8 +626,8 @@ namespace eARCBasic.Interfaces
             bool[] eccOk = { true, true };
             int[] samplePair = new Int32[2];
 
-            // The statistics window is capped at 1000 pairs. The subtraction of 2 means fewer than
-            // 2 words would give a negative array length, which throws.
+            // The statistics window is capped at 1000 pairs. The subtraction of 2 means an empty
+            // capture would give a negative array length, which throws.
             bool[] aCheckResults = new bool[Math.Min(1000, (captureData.Count - 2) / 2)];
             int[] eccCorrect = Enumerable.Repeat((Int32)ECC_RESULTS.NOT_CHECKED, aCheckResults.Length).ToArray();
 
