@@ -97,10 +97,10 @@ namespace Modules.eARCRx.Views
                         string RegLogPath = null;
                         // The key is HKEY_CURRENT_USER, so the stored log path is kept separately
                         // for each Windows user.
-                        RegistryKey hkml = Registry.CurrentUser;
+                        RegistryKey hkcu = Registry.CurrentUser;
                         // This assumes SOFTWARE always exists under the current user, because the
                         // result is dereferenced without a null check.
-                        RegistryKey software = hkml.OpenSubKey("SOFTWARE", true);
+                        RegistryKey software = hkcu.OpenSubKey("SOFTWARE", true);
                         RegistryKey aimdb = software.OpenSubKey("Zenbetra Labs");
                         if (aimdb == null)
                         {
@@ -116,7 +116,7 @@ namespace Modules.eARCRx.Views
                             // its existing path.
                             RegLogPath = aim.GetValue("eARCRxLogPath", "").ToString();
                         }
-                        hkml.Close();
+                        hkcu.Close();
 
                         // The registry path is applied only if the folder still exists; a path
                         // that was deleted or moved falls back to whatever the core already holds.
@@ -137,8 +137,8 @@ namespace Modules.eARCRx.Views
                     // set.
                     if (TE_Core != null && Directory.Exists(value))
                     {
-                        RegistryKey hkml = Registry.CurrentUser;
-                        RegistryKey software = hkml.OpenSubKey("SOFTWARE", true);
+                        RegistryKey hkcu = Registry.CurrentUser;
+                        RegistryKey software = hkcu.OpenSubKey("SOFTWARE", true);
                         // The key is opened writable here, unlike in the getter, because SetValue
                         // below needs write access to the eARC subkey.
                         RegistryKey aimdb = software.OpenSubKey("Zenbetra Labs", true);
@@ -154,7 +154,7 @@ namespace Modules.eARCRx.Views
                         // The registry value is written before the core is updated, so the choice
                         // persists for later sessions even if the core call fails.
                         aim.SetValue("eARCRxLogPath", value);
-                        hkml.Close();
+                        hkcu.Close();
                         TE_Core.SetLogPath(value);
                     }
                 }
