@@ -101,20 +101,20 @@ namespace Modules.eARCRx.Views
                         // This assumes SOFTWARE always exists under the current user, because the
                         // result is dereferenced without a null check.
                         RegistryKey software = hkcu.OpenSubKey("SOFTWARE", true);
-                        RegistryKey aimdb = software.OpenSubKey("Zenbetra Labs");
-                        if (aimdb == null)
+                        RegistryKey vendorKey = software.OpenSubKey("Zenbetra Labs");
+                        if (vendorKey == null)
                         {
                             // Creating the vendor key on a read lets the setter below open it
                             // later with write access.
-                            aimdb = software.CreateSubKey("Zenbetra Labs");
+                            vendorKey = software.CreateSubKey("Zenbetra Labs");
                         }
-                        RegistryKey aim = aimdb.OpenSubKey("eARC");
-                        if (aim != null)
+                        RegistryKey earcKey = vendorKey.OpenSubKey("eARC");
+                        if (earcKey != null)
                         {
                             // When the value is missing, GetValue returns the empty default
                             // instead of null. Directory.Exists("") is false, so the core keeps
                             // its existing path.
-                            RegLogPath = aim.GetValue("eARCRxLogPath", "").ToString();
+                            RegLogPath = earcKey.GetValue("eARCRxLogPath", "").ToString();
                         }
                         hkcu.Close();
 
@@ -141,19 +141,19 @@ namespace Modules.eARCRx.Views
                         RegistryKey software = hkcu.OpenSubKey("SOFTWARE", true);
                         // The key is opened writable here, unlike in the getter, because SetValue
                         // below needs write access to the eARC subkey.
-                        RegistryKey aimdb = software.OpenSubKey("Zenbetra Labs", true);
-                        if (aimdb == null)
+                        RegistryKey vendorKey = software.OpenSubKey("Zenbetra Labs", true);
+                        if (vendorKey == null)
                         {
-                            aimdb = software.CreateSubKey("Zenbetra Labs");
+                            vendorKey = software.CreateSubKey("Zenbetra Labs");
                         }
-                        RegistryKey aim = aimdb.OpenSubKey("eARC", true);
-                        if (aim == null)
+                        RegistryKey earcKey = vendorKey.OpenSubKey("eARC", true);
+                        if (earcKey == null)
                         {
-                            aim = aimdb.CreateSubKey("eARC");
+                            earcKey = vendorKey.CreateSubKey("eARC");
                         }
                         // The registry value is written before the core is updated, so the choice
                         // persists for later sessions even if the core call fails.
-                        aim.SetValue("eARCRxLogPath", value);
+                        earcKey.SetValue("eARCRxLogPath", value);
                         hkcu.Close();
                         TE_Core.SetLogPath(value);
                     }
