@@ -1447,17 +1447,17 @@ namespace Modules.eARCRx.Views
                 if (System.IO.File.Exists(filename))
                 {
                     Settings sels = (Settings)(_propertyGrid.SelectedObject);
-                    Database.Configure_Settings setse = sels.Get_ConfSettings();
-                    if (setse != null)
+                    Database.Configure_Settings sets = sels.Get_ConfSettings();
+                    if (sets != null)
                     {
                         try
                         {
                             // Loading overwrites the profile. Rebinding the grid then runs every
                             // getter, which pushes the loaded values into the core.
-                            setse.UpdateCDFValues(filename);
+                            sets.UpdateCDFValues(filename);
                             _propertyGrid.SelectedObject = null;
                             _propertyGrid.SelectedObject = sels;
-                            eARCRxModule.SettingInfo(setse.GetSettingsInfo(2));
+                            eARCRxModule.SettingInfo(sets.GetSettingsInfo(2));
                         }
                         catch (Exception err)
                         {
