@@ -1391,17 +1391,17 @@ namespace Modules.eARCRx.Views
         }
         private void SetLogPath_Click(object sender, RoutedEventArgs e)
         {
-            FolderBrowserDialog openFileDialog1 = new FolderBrowserDialog();
+            FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
             Settings _selections = (Settings)(_propertyGrid.SelectedObject);
             // Reading LogPath also reapplies the registry path to the core, so the dialog opens at
             // the folder currently in use. It may be null when there is no core.
-            openFileDialog1.SelectedPath = _selections.LogPath;
-            openFileDialog1.Description = "Please select (or create) a folder to save log files";
+            folderBrowserDialog.SelectedPath = _selections.LogPath;
+            folderBrowserDialog.Description = "Please select (or create) a folder to save log files";
             // Any result except Cancel is accepted. The new path still goes through the LogPath
             // setter, which ignores folders that do not exist.
-            if (openFileDialog1.ShowDialog() != System.Windows.Forms.DialogResult.Cancel)
+            if (folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.Cancel)
             {
-                _selections.LogPath = openFileDialog1.SelectedPath;
+                _selections.LogPath = folderBrowserDialog.SelectedPath;
                 _propertyGrid.SelectedObject = null;
                 _propertyGrid.SelectedObject = _selections;
             }
