@@ -426,10 +426,10 @@ namespace Modules.eARCTx
         public eARCTxModule(IUnityContainer container, IRegionManager regionManager)
             : base(container, regionManager)
         {
-            // Starts at 0, the "Common-Mode Protocol Tests" header. The bare idlIdx++ at each
+            // Starts at 0, the "Common-Mode Protocol Tests" header. The bare itemIdx++ at each
             // group skips that header. Each following line binds the next case in array order, so
             // the TxFunc_Indx on a line must match the ItemName at that position.
-            int idlIdx = 0;
+            int itemIdx = 0;
 
             newExternalParagraph[0].Foreground = Brushes.Black;
             newExternalParagraph[0].Background = Brushes.LightGray;
@@ -438,49 +438,49 @@ namespace Modules.eARCTx
             newExternalParagraph[2].Foreground = Brushes.Black;
             newExternalParagraph[2].Background = Brushes.LightSeaGreen;
 
-            idlIdx++;
+            itemIdx++;
             // Every case has one function with OTP "0". run_tx reads OTP as a hexadecimal string,
             // so a value such as "1F" becomes 31.
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_20, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_21, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_22, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_23, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_50, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_55, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_24, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_25, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_26, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_20, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_21, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_22, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_23, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_50, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_55, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_24, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_25, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_26, OTP = "0" } };
 
             // Skips the "Audio Tests" header at index 10.
-            idlIdx++;
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_28, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_29, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_56, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_58, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_59, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_27, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_40, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_30, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_32, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_33, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_57, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_60, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_61, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_34, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_31, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_41, OTP = "0" } };
+            itemIdx++;
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_28, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_29, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_56, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_58, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_59, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_27, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_40, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_30, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_32, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_33, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_57, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_60, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_61, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_34, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_31, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_41, OTP = "0" } };
 
 
             // Skips the "Capability and Others" header at index 28.
-            idlIdx++;
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_35, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_36, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_37, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_38, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_39, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_51, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_62, OTP = "0" } };
-            ItemFunc[InitTestItems[idlIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_52, OTP = "0" } };
+            itemIdx++;
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_35, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_36, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_37, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_38, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_39, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_51, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_62, OTP = "0" } };
+            ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_52, OTP = "0" } };
 
         }
 
