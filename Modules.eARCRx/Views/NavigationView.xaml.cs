@@ -73,11 +73,11 @@ namespace Modules.eARCRx.Views
                 // Border colours are indexed the same way as the icons, so this order must follow
                 // the enum's order too.
                 brush = new Brush[5] {Brushes.Green, Brushes.Yellow, Brushes.Red, Brushes.Yellow, Brushes.Black};
-                // syn holds the index of the last top-level item and ctr the last second-level
+                // topIdx holds the index of the last top-level item and childIdx the last second-level
                 // item, so each entry is attached to the nearest earlier parent. The list must
                 // therefore put every parent before its children.
-                int syn = 0;
-                int ctr = 0;
+                int topIdx = 0;
+                int childIdx = 0;
                 for (int i = 0; i < pModule.Length; i++)
                 {
                     // Bits 0xF00 of an ID give the tree depth: 0x100 is top level, 0x200 is a
@@ -106,9 +106,9 @@ namespace Modules.eARCRx.Views
                             tvItm[i].Tag = typeof(HomeView);
                             tvItm[i].Selected += new RoutedEventHandler(RoutedSelectedEventHandler);
                             tvItm[i].Expanded += new RoutedEventHandler(OnExpanded);
-                            syn = i;
+                            topIdx = i;
                             // Top-level items hang off this root item. Children attach to
-                            // tvItm[syn], which defaults to index 0 if no top-level entry has been
+                            // tvItm[topIdx], which defaults to index 0 if no top-level entry has been
                             // seen yet.
                             this.AddChild(tvItm[i]);
                             break;
@@ -135,8 +135,8 @@ namespace Modules.eARCRx.Views
                             tvItm[i].Tag = typeof(HomeView);
                             tvItm[i].Selected += new RoutedEventHandler(RoutedSelectedEventHandler);
                             tvItm[i].Expanded += new RoutedEventHandler(OnExpanded);
-                            ctr = i;
-                            tvItm[syn].Items.Add(tvItm[i]);
+                            childIdx = i;
+                            tvItm[topIdx].Items.Add(tvItm[i]);
                             break;
 
                         case 0x300:
@@ -159,7 +159,7 @@ namespace Modules.eARCRx.Views
                             tvItm[i].Tag = typeof(HomeView);
                             tvItm[i].Selected += new RoutedEventHandler(RoutedSelectedEventHandler);
                             tvItm[i].Expanded += new RoutedEventHandler(OnExpanded);
-                            tvItm[ctr].Items.Add(tvItm[i]);
+                            tvItm[childIdx].Items.Add(tvItm[i]);
                             break;
                     }
                 }
