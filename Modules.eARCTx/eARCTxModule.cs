@@ -471,7 +471,7 @@ namespace Modules.eARCTx
             ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_41, OTP = "0" } };
 
 
-            // Skips the "Capability and Others" header at index 28.
+            // Skips the "Capability and Others" header at index 27.
             itemIdx++;
             ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_35, OTP = "0" } };
             ItemFunc[InitTestItems[itemIdx++].ItemName] = new ItemsFunc[] { new ItemsFunc { Dir = "tx", Func_Indx = TxFunc_Indx.tx_HF_5_1_36, OTP = "0" } };
