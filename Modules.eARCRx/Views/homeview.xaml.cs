@@ -1297,8 +1297,7 @@ namespace Modules.eARCRx.Views
             //create a new instance, it used combine with the propertygrid
             public static Settings CreateSetting()
             {
-                Settings settings = new Settings();
-                return settings;
+                return new Settings();
             }
         }
         public static void StartTestClick()

@@ -1443,8 +1443,7 @@ namespace Modules.eARCTx.Views
             /// </summary>
             public static Settings CreateSetting()
             {
-                Settings settings = new Settings();
-                return settings;
+                return new Settings();
             }
         }
 
