@@ -19,8 +19,8 @@ namespace eARCBasic.Test_Cases {
             // The test runs one iteration at each end of the legal response window. The result
             // only ever moves to FAILED, so a failure in either iteration holds.
             TestParam[] testParams = {
-                new TestParam((int)(SpecValues.Ttx_conn_earc_valid.Minimum), 0, "Fastest legal COMMA response"),
-                new TestParam((int)(SpecValues.Ttx_conn_earc_valid.Maximum), 0, "Slowest legal COMMA response")
+                new TestParam(SpecValues.Ttx_conn_earc_valid.Minimum, 0, "Fastest legal COMMA response"),
+                new TestParam(SpecValues.Ttx_conn_earc_valid.Maximum, 0, "Slowest legal COMMA response")
             };
 
             int heartBeatLength = 0;
@@ -539,7 +539,7 @@ namespace eARCBasic.Test_Cases {
                 if ((message.TimeStamp > lastHpdRiseTime) &&
                     message.DecodedString.Contains("TV[0]->") && message.DecodedString.Contains("Request_ARC_Initiation[0xc3]"))
                 {
-                    cecInitTime = (long)message.TimeStamp;
+                    cecInitTime = message.TimeStamp;
                     tester.Log("lastHpdRiseTime = {0}", lastHpdRiseTime);
                     tester.Log("cecInitTime = {0}", cecInitTime);
                     break;
@@ -548,7 +548,7 @@ namespace eARCBasic.Test_Cases {
                 else if ((message.TimeStamp > lastHpdRiseTime) &&
                          message.DecodedString.Contains("->AS[5]") && message.DecodedString.Contains("Request_ARC_Initiation[0xc3]"))
                 {
-                    cecInitTime = (long)message.TimeStamp;
+                    cecInitTime = message.TimeStamp;
                     tester.Log("lastHpdRiseTime = {0}", lastHpdRiseTime);
                     tester.Log("cecInitTime = {0}", cecInitTime);
                     break;

@@ -41,10 +41,10 @@ namespace eARCBasic.Test_Cases
             //
             TestParam[] iterations = new TestParam[] 
             {
-                new TestParam((int)SpecValues.TeARC_Bit_CM.Minimum, (int)SpecValues.TeARC_TGL_CM.Minimum, "Shortest Bit Time, Earliest Middle Edge"),
-                new TestParam((int)SpecValues.TeARC_Bit_CM.Minimum, (int)SpecValues.TeARC_TGL_CM.Maximum, "Shortest Bit Time, Latest Middle Edge"),
-                new TestParam((int)SpecValues.TeARC_Bit_CM.Maximum, (int)SpecValues.TeARC_TGL_CM.Minimum, "Longest Bit Time, Earliest Middle Edge"),
-                new TestParam((int)SpecValues.TeARC_Bit_CM.Maximum, (int)SpecValues.TeARC_TGL_CM.Maximum, "Longest Bit Time, Latest Middle Edge")};
+                new TestParam(SpecValues.TeARC_Bit_CM.Minimum, SpecValues.TeARC_TGL_CM.Minimum, "Shortest Bit Time, Earliest Middle Edge"),
+                new TestParam(SpecValues.TeARC_Bit_CM.Minimum, SpecValues.TeARC_TGL_CM.Maximum, "Shortest Bit Time, Latest Middle Edge"),
+                new TestParam(SpecValues.TeARC_Bit_CM.Maximum, SpecValues.TeARC_TGL_CM.Minimum, "Longest Bit Time, Earliest Middle Edge"),
+                new TestParam(SpecValues.TeARC_Bit_CM.Maximum, SpecValues.TeARC_TGL_CM.Maximum, "Longest Bit Time, Latest Middle Edge")};
             TestResult res = TestResult.PASSED;
 
             // iterate
@@ -56,12 +56,12 @@ namespace eARCBasic.Test_Cases
                 ConnectionTimingConfigsTx conCfg = new ConnectionTimingConfigsTx();
                 // The configured test period is in seconds and is scaled by 1000; the same product
                 // is used as the sleep in milliseconds below.
-                conCfg.cdf_test_period = (uint)cdf.CDF_EARC_TEST_PERIOD * 1000;
+                conCfg.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD * 1000;
                 conCfg.bit_timing.TeARC_Bit_CM = iteration.param0;
                 conCfg.bit_timing.TeARC_TGL_CM = iteration.param1;
                 // Heartbeat period is held at its spec maximum so only bit timing varies across
                 // iterations.
-                conCfg.bit_timing.THeartBeat = (int)SpecValues.THeartBeat.Maximum;
+                conCfg.bit_timing.THeartBeat = SpecValues.THeartBeat.Maximum;
 
                 // try to establish connection
                 if (!tester.Establish_Connection_to_eARC_RX_Procedure(conCfg, false))

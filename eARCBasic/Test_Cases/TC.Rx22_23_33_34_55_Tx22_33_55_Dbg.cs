@@ -198,7 +198,7 @@ namespace eARCBasic.Test_Cases {
                 tester.SetRuntimeNACKOnce((PacketType)tp.param0, tp.param1);
                 // Waiting three maximum heartbeat periods gives the DUT room to hit the injected
                 // NACK, resend, and still show at least one later heartbeat in the capture.
-                Thread.Sleep((int)(SpecValues.THeartBeat.Maximum * 3)); // complete 2 heart beat period to realize DUT disrespect
+                Thread.Sleep(SpecValues.THeartBeat.Maximum * 3); // complete 2 heart beat period to realize DUT disrespect
                 // 1. check packet sent by DUT 
                 bool found = false; // whether found a nack packet subjected that DUT has responsed to
                 List<CommonMessage> messages = tester.GetCaptureMessages();
@@ -373,7 +373,7 @@ namespace eARCBasic.Test_Cases {
 				tester.ReadDDCPackets((byte)tp.param0, (byte)tp.param1, out report);
 				// Two maximum heartbeat periods give the DUT time to answer the read before the
 				// capture is taken.
-				Thread.Sleep((int)(SpecValues.THeartBeat.Maximum * 2)); // complete min HeartBeat Period to realize DUT disrespect
+				Thread.Sleep(SpecValues.THeartBeat.Maximum * 2); // complete min HeartBeat Period to realize DUT disrespect
 				// 1. check packet sent by DUT 
 				List<CommonMessage> messages = tester.GetCaptureMessages();
 				for (int iMsg = 0; iMsg < messages.Count; ++iMsg)
@@ -482,7 +482,7 @@ namespace eARCBasic.Test_Cases {
                 tester.RestartCapture();
                 // Three maximum heartbeat periods leave room for at least two full heartbeat
                 // cycles after the failure.
-                Thread.Sleep((int)(SpecValues.THeartBeat.Maximum * 3)); // complete 2 heart beat period to realize DUT disables eARC audio transmission
+                Thread.Sleep(SpecValues.THeartBeat.Maximum * 3); // complete 2 heart beat period to realize DUT disables eARC audio transmission
 
                 List<CommonMessage> messages = tester.GetCaptureMessages();
                 // Starting from index 0 means the first captured message is skipped and any later

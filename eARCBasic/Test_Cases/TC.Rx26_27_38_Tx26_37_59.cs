@@ -173,7 +173,7 @@ namespace eARCBasic.Test_Cases
             Thread collect5vThread = null;
             // The 20000 ms polling window has to cover the whole operator interaction. Edges that
             // come after it are not recorded.
-            CollectBitsRunConfigTx bitRunConf = new CollectBitsRunConfigTx(tester, (int)20000);
+            CollectBitsRunConfigTx bitRunConf = new CollectBitsRunConfigTx(tester, 20000);
 
             // Polling runs on a background thread so it records edges while the dialog blocks this
             // thread. Being a background thread, it cannot keep the process alive.

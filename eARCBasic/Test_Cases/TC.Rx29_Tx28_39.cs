@@ -202,7 +202,7 @@ namespace eARCBasic.Test_Cases
                 return TestResult.SKIPPED;
             }
 
-            tester.ConfigureCapabilities(7, (int)8);
+            tester.ConfigureCapabilities(7, 8);
             tester.Log("Configure TE's capability register including basic audio only ...");
             TestResult result = TestResult.PASSED;
             
@@ -232,7 +232,7 @@ namespace eARCBasic.Test_Cases
 
             // The capability register is switched from the basic-audio-only value (8) to 0x10,
             // which adds AC3. The EDID check below therefore looks only for AC3.
-            tester.ConfigureCapabilities(7, (int)0x10);
+            tester.ConfigureCapabilities(7, 0x10);
             tester.Log("Configure TE's capability register including basic audio, plus AC3 format ...");
 
             // Capture is restarted and the RX status is set before the capability-change response

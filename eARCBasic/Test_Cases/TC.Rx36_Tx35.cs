@@ -679,7 +679,7 @@ namespace eARCBasic.Test_Cases
                 // Bits 6-3 hold the coding type and bits 2-0 hold the channel count minus one. For
                 // example, 0x0F gives type code 1 and 8 channels.
                 AudioCodingType codingType = (AudioCodingType)((byte1 & 0x78) >> 3);
-                int maxChannelNumber = (int)(byte1 & 0x7) + 1;
+                int maxChannelNumber = (byte1 & 0x7) + 1;
 
                 if (codingType == AudioCodingType.LPCM)
                 {

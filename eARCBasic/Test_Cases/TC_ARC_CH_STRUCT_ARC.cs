@@ -620,7 +620,7 @@ namespace eARCBasic.Test_Cases
 			// sfnchLpcm is OR-ed into the capability bits even when it is SF_Unknown or equal to
 			// sfnch, so the advertised capability depends on the LPCM lookup alone, not on the
 			// list iterated below.
-			tester.ConfigureCapabilities((int)0x07 | (int)sfnchLpcm, 0);
+			tester.ConfigureCapabilities(0x07 | (int)sfnchLpcm, 0);
 
 			foreach (AudioSF sf in sfs)
 			{

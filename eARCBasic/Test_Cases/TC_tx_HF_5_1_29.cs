@@ -180,7 +180,7 @@ namespace eARCBasic.Test_Cases
 
                     // 8.3.3.10 Frequency at Sampling Frequency Fs
                     // Table 73
-                    CsAudioSF bSf = (CsAudioSF)tester.Convert2CsSF(sf, 1);
+                    CsAudioSF bSf = tester.Convert2CsSF(sf, 1);
                     // The expected rate code is derived from the sampling rate sent in this
                     // iteration.
                     if (!BitsMatch(ref tester, ref rs.CsBits.bits, 24, 207, (byte)bSf, (byte)bSf, BitsPrintType.NoMatchFail))
@@ -333,7 +333,7 @@ namespace eARCBasic.Test_Cases
 
                     
                     // 8.3.3.10 Frequency at Sampling Frequency Fs
-                    CsAudioSF msf = (CsAudioSF)tester.Convert2CsSF(a_sf2, 1);
+                    CsAudioSF msf = tester.Convert2CsSF(a_sf2, 1);
                     if (!BitsMatch(ref tester, ref rs.CsBits.bits, 24, 207, (byte)msf, (byte)msf, BitsPrintType.NoMatchFail))
                     {
                         finalResult = TestResult.FAILED;
