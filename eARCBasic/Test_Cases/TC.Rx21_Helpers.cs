@@ -143,13 +143,13 @@ namespace eARCBasic.Test_Cases
                                 }
 
                                 // access 'ACK' check ...
-                                if (packet.Type != PacketType.PT_CMD || packet.Payload != 0x4)
+                                if (packet.Type != PacketType.PT_CMD || packet.Payload != DDC_CMD.ACK)
                                 {
                                     // C0 ACK to check
                                     DDCPacket prePkt = (transaction.Data.IndexOf(packet) > 0) ? transaction.Data[transaction.Data.IndexOf(packet) - 1] : null;
                                     // A TX header with payload 0x10 is taken as CONT; the RX
                                     // packet after it must be data carrying the status register.
-                                    if (prePkt != null && prePkt.From == PacketFrom.PF_TX && prePkt.Type == PacketType.PT_CMD && prePkt.Payload == 0x10)
+                                    if (prePkt != null && prePkt.From == PacketFrom.PF_TX && prePkt.Type == PacketType.PT_CMD && prePkt.Payload == DDC_CMD.CONT)
                                     {
                                         // normal packet..
                                         if (packet.Type != PacketType.PT_DATA)
@@ -219,7 +219,7 @@ namespace eARCBasic.Test_Cases
                         // Success needs the RX ACK (0x04) right after the TX packet carrying
                         // offset 0xD3; a completed transaction is also enough.
                         for (int pix = 0; pix < cmd.Packets[0].Data.Count; pix++)
-                            if (pix > 0 && cmd.Packets[0].Data[pix - 1].From == PacketFrom.PF_TX && cmd.Packets[0].Data[pix - 1].Payload == 0xD3 && cmd.Packets[0].Data[pix].From == PacketFrom.PF_RX && cmd.Packets[0].Data[pix].Payload == 0x04)
+                            if (pix > 0 && cmd.Packets[0].Data[pix - 1].From == PacketFrom.PF_TX && cmd.Packets[0].Data[pix - 1].Payload == 0xD3 && cmd.Packets[0].Data[pix].From == PacketFrom.PF_RX && cmd.Packets[0].Data[pix].Payload == DDC_CMD.ACK)
                             {
                                 noack = false;
                                 break;
@@ -284,7 +284,7 @@ namespace eARCBasic.Test_Cases
                 // rx <ACK> expected
                 if ((protocol[pix - iPacket] & 0xF00) == 0x400)
                 {
-                    if (packets[pix].Type != PacketType.PT_CMD || packets[pix].Payload != 0x04)
+                    if (packets[pix].Type != PacketType.PT_CMD || packets[pix].Payload != DDC_CMD.ACK)
                     {
                         tester.Log("  --> Error : DUT responds in {0} sequence is {1}-0x{2:x2}, should be <ACK>.",
                             (forRead) ? "Read" : "Write", (packets[pix].Type == PacketType.PT_CMD) ? "C" : "D", packets[pix].Payload);
@@ -395,7 +395,7 @@ namespace eARCBasic.Test_Cases
             {
                 // Header payload 2 starts a Write and 1 starts a Read; ten packets must remain so
                 // the sub-check never indexes past the list.
-                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == 2 && ix + 9 < packets.Count)
+                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == DDC_CMD.WRITE && ix + 9 < packets.Count)
                 {
                     int i = 0;
                     // take care of come may-be-also-islegal packet ...
@@ -422,7 +422,7 @@ namespace eARCBasic.Test_Cases
                     }
                 }
 
-                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == 1 && ix + 9 < packets.Count)
+                if (packets[ix].Type == PacketType.PT_CMD && packets[ix].Payload == DDC_CMD.READ && ix + 9 < packets.Count)
                 {
                     int i = 0;
                     for (i = 0; i < 10; i++)

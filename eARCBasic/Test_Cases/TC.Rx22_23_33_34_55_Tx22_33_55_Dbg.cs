@@ -184,7 +184,7 @@ namespace eARCBasic.Test_Cases {
             }
 
             TestParam[] testParams = new TestParam[] {
-                new TestParam (0, 0x10, "Busy device. DUT should retry <CONT>"),
+                new TestParam (0, DDC_CMD.CONT, "Busy device. DUT should retry <CONT>"),
                 new TestParam (0x01, 0, "Busy device. DUT should resend the Data"),
             };
             TestResult chkRslt = TestResult.PASSED;
@@ -214,7 +214,7 @@ namespace eARCBasic.Test_Cases {
 
                             // A <NACK> is recognised here as a command packet with payload 0x08
                             // sent from the RX side; the same encoding is checked in rx_HF_5_2_23.
-                            if(PacketType.PT_CMD == dpac.Type && 0x08 == dpac.Payload && PacketFrom.PF_RX == dpac.From) // <NACK>
+                            if(PacketType.PT_CMD == dpac.Type && DDC_CMD.NACK == dpac.Payload && PacketFrom.PF_RX == dpac.From) // <NACK>
                             {
                                 found = true; // yep, nack is found
 
@@ -384,7 +384,7 @@ namespace eARCBasic.Test_Cases {
 						DDCTransaction ddc = msg.Packets[iPac];
 						// Only transactions whose Command is 1 are searched for the test packet
 						// sent with the bad device ID.
-						if (1 == ddc.Command)
+						if (DDC_CMD.READ == ddc.Command)
 						{
 							for (int iDat = 0; iDat < ddc.Data.Count; ++iDat)
 							{
@@ -400,7 +400,7 @@ namespace eARCBasic.Test_Cases {
 									if (iDat + 1 < ddc.Data.Count)
 									{
 										DDCPacket nackDPac = ddc.Data[iDat + 1];
-										if (PacketType.PT_CMD != nackDPac.Type || 0x08 != nackDPac.Payload)  // <NACK> 
+										if (PacketType.PT_CMD != nackDPac.Type || DDC_CMD.NACK != nackDPac.Payload)  // <NACK> 
 										{
 											tester.Log("Error : the DUT does not respond with <NACK> (but 0x{0:x2}) to the bad Device ID.", nackDPac.Payload);
                                             chkRslt = TestResult.FAILED;

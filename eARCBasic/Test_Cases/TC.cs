@@ -258,7 +258,7 @@ namespace eARCBasic.Test_Cases
                     {
                         DDCTransaction ddcMsg = msg.Packets[j];
 
-                        if (ddcMsg.Command == 1)
+                        if (ddcMsg.Command == DDC_CMD.READ)
                         {
                             for (int k = 0; k < ddcMsg.Data.Count; k++)
                             {
@@ -266,7 +266,7 @@ namespace eARCBasic.Test_Cases
 
                                 // Payload 64 sent by the sink as a command is treated as the
                                 // <RETRY> that the DUT returns for the injected packet.
-                                if (p.From == PacketFrom.PF_RX && p.Type == PacketType.PT_CMD && p.Payload == 64)
+                                if (p.From == PacketFrom.PF_RX && p.Type == PacketType.PT_CMD && p.Payload == DDC_CMD.RETRY)
                                 {
                                     DDCPacket packet2resend, reResentPacket;
                                     long dt;

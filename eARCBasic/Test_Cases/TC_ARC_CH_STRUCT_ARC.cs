@@ -750,7 +750,7 @@ namespace eARCBasic.Test_Cases
 								// as <ACK>, and the preceding even entry is the TE packet it
 								// answers.
 								if ((k % 2) != 0) {
-									if (pk.Payload != 0x04) {
+									if (pk.Payload != DDC_CMD.ACK) {
 										tester.Log("Error : Packet in the Partial Command does not result in <ACK>, but 0x{0:x2}.", pk.Payload);
 										mres = TestResult.FAILED;
 										break;

@@ -124,7 +124,7 @@ namespace eARCBasic.Test_Cases
                                                 if (ddcPacket.pktPost.Type == PacketType.PT_CMD)
                                                 {
                                                     // <READ> or <WRITE>
-                                                    if ((ddcPacket.pktPost.Payload == 0x01) || (ddcPacket.pktPost.Payload == 0x02))
+                                                    if ((ddcPacket.pktPost.Payload == DDC_CMD.READ) || (ddcPacket.pktPost.Payload == DDC_CMD.WRITE))
                                                     {
                                                         tester.Log("DUT starts a new command with <READ> or <WRITE>");
                                                         // This return skips the completion and heartbeat
@@ -142,7 +142,7 @@ namespace eARCBasic.Test_Cases
                                             DDCPacket ddcPacket1 = ddcTransaction.Data[pktIndex + 1];
                                             // When a packet follows the marked one, its payload
                                             // must be exactly 0x40, taken here as <RETRY>.
-                                            if (ddcPacket1.Payload != 0x40)
+                                            if (ddcPacket1.Payload != DDC_CMD.RETRY)
                                             {
                                                 tester.Log("Error : DUT does not respond with <RETRY>, but 0x{0:x2} to the defective Packet", ddcPacket1.Payload);
                                                 eachResult = TestResult.FAILED;
