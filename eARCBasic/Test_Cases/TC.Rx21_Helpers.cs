@@ -189,12 +189,12 @@ namespace eARCBasic.Test_Cases
                 byte scdcRxStatus;
                 // Reads offset 0xD2 of device 0x74; the byte read is not checked, only the capture
                 // decides success.
-                tester.ReadPhyPacket(0x74, 0xD2, out scdcRxStatus);
+                tester.ReadPhyPacket(SpecValues.STATUS_ID, SpecValues.ERX_OFFSET, out scdcRxStatus);
                 System.Threading.Thread.Sleep(50);
 
                 // 2. RX sets statusDone bit in SCDC.eARC_RX_CONTROL
                 bool scdcWriteSucceed = true;
-                tester.WritePhyPacket(0x74, 0xD3, 0x0);
+                tester.WritePhyPacket(SpecValues.STATUS_ID, SpecValues.ERX_REQ_OFFSET, 0x0);
                 System.Threading.Thread.Sleep(50);
 
                 // 3. check result
@@ -219,7 +219,7 @@ namespace eARCBasic.Test_Cases
                         // Success needs the RX ACK (0x04) right after the TX packet carrying
                         // offset 0xD3; a completed transaction is also enough.
                         for (int pix = 0; pix < cmd.Packets[0].Data.Count; pix++)
-                            if (pix > 0 && cmd.Packets[0].Data[pix - 1].From == PacketFrom.PF_TX && cmd.Packets[0].Data[pix - 1].Payload == 0xD3 && cmd.Packets[0].Data[pix].From == PacketFrom.PF_RX && cmd.Packets[0].Data[pix].Payload == DDC_CMD.ACK)
+                            if (pix > 0 && cmd.Packets[0].Data[pix - 1].From == PacketFrom.PF_TX && cmd.Packets[0].Data[pix - 1].Payload == SpecValues.ERX_REQ_OFFSET && cmd.Packets[0].Data[pix].From == PacketFrom.PF_RX && cmd.Packets[0].Data[pix].Payload == DDC_CMD.ACK)
                             {
                                 noack = false;
                                 break;
@@ -411,7 +411,7 @@ namespace eARCBasic.Test_Cases
                     {
                         // The fifth packet holds the offset, so it tells a 0xD1 write apart from
                         // other writes.
-                        if (packets[ix + 4].Type == PacketType.PT_DATA && packets[ix + 4].Payload == 0xD1)
+                        if (packets[ix + 4].Type == PacketType.PT_DATA && packets[ix + 4].Payload == SpecValues.SOURCE_STATUS_OFFSET)
                         {
                             wrDs = ix;
                             tester.Log("--- --- Found DDC <Write> 0xD1 sequence at packet index = {0} --- ---", ix);
@@ -433,7 +433,7 @@ namespace eARCBasic.Test_Cases
 
                     if (rdDs == -1 && i == 10)
                     {
-                        if (packets[ix + 4].Type == PacketType.PT_DATA && packets[ix + 4].Payload == 0xD0)
+                        if (packets[ix + 4].Type == PacketType.PT_DATA && packets[ix + 4].Payload == SpecValues.SINK_STATUS_OFFSET)
                         {
                             rdDs = ix;
                             tester.Log("--- --- Found DDC <Read> 0xD0 sequence at packet index = {0} --- ---", ix);

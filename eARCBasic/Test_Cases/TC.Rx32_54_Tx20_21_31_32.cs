@@ -229,7 +229,7 @@ namespace eARCBasic.Test_Cases
                                     // Only value packets of the heart-beat write are checked; bit
                                     // 0x80 of the written status register must be set, e.g. 0x80
                                     // passes and 0x7F fails.
-                                    if (packet.IsValue && ((packet.Payload & 0x80) != 0x80))
+                                    if (packet.IsValue && ((packet.Payload & SpecValues.BIT_EARC_VALID) != SpecValues.BIT_EARC_VALID))
                                     {
                                         tester.Log("Error : DUT does not set EARC_VALID to \"1\" in Heartbeats, status register value = 0x{0:X2}", packet.Payload);
                                         tmp_result = TestResult.FAILED;

@@ -217,26 +217,26 @@ namespace eARCBasic.Test_Cases
                         // The Index == -1 guards keep only the first occurrence. A flag that
                         // toggles again later in the same capture is ignored, so callers that need
                         // a second handshake restart the capture first.
-                        if (res.Cap0to1_Hb_Index == -1 && (pre_r & 0x08) == 0 && (r & 0x08) != 0)
+                        if (res.Cap0to1_Hb_Index == -1 && (pre_r & SpecValues.BIT_CAP_CHNG) == 0 && (r & SpecValues.BIT_CAP_CHNG) != 0)
                         {
                             res.Cap0to1_Hb_Index = message.HeartBeatIndex;
                             res.Cap0to1_Msg_Index = i;
                             StringLog += String.Format("-- Cap0to1_Msg_Index = 0x{0}\r\n", i);
                         }
-                        if (res.Cap1to0_Hb_Index == -1 && (pre_r & 0x08) != 0 && (r & 0x08) == 0)
+                        if (res.Cap1to0_Hb_Index == -1 && (pre_r & SpecValues.BIT_CAP_CHNG) != 0 && (r & SpecValues.BIT_CAP_CHNG) == 0)
                         {
                             res.Cap1to0_Hb_Index = message.HeartBeatIndex;
                             res.Cap1to0_Msg_Index = i;
                             StringLog += String.Format("-- Cap1to0_Msg_Index = 0x{0}\r\n", i);
                         }
 
-                        if (res.Lat0to1_Hb_Index == -1 && (pre_r & 0x10) == 0 && (r & 0x10) != 0)
+                        if (res.Lat0to1_Hb_Index == -1 && (pre_r & SpecValues.BIT_STAT_CHNG) == 0 && (r & SpecValues.BIT_STAT_CHNG) != 0)
                         {
                             res.Lat0to1_Hb_Index = message.HeartBeatIndex;
                             res.Lat0to1_Msg_Index = i;
                             StringLog += String.Format("-- Lat0to1_Msg_Index = 0x{0}\r\n", i);
                         }
-                        if (res.Lat1to0_Hb_Index == -1 && (pre_r & 0x10) != 0 && (r & 0x10) == 0)
+                        if (res.Lat1to0_Hb_Index == -1 && (pre_r & SpecValues.BIT_STAT_CHNG) != 0 && (r & SpecValues.BIT_STAT_CHNG) == 0)
                         {
                             res.Lat1to0_Hb_Index = message.HeartBeatIndex;
                             res.Lat1to0_Msg_Index = i;
@@ -245,13 +245,13 @@ namespace eARCBasic.Test_Cases
                     }
                     else
                     {
-                        if (res.Cap0to1_Hb_Index == -1 && (r & 0x08) != 0)
+                        if (res.Cap0to1_Hb_Index == -1 && (r & SpecValues.BIT_CAP_CHNG) != 0)
                         {
                             res.Cap0to1_Hb_Index = message.HeartBeatIndex;
                             res.Cap0to1_Msg_Index = i;
                             StringLog += String.Format("-- -- Cap0to1_Msg_Index = 0x{0}\r\n", i);
                         }
-                        if (res.Lat0to1_Hb_Index == -1 && (r & 0x10) != 0)
+                        if (res.Lat0to1_Hb_Index == -1 && (r & SpecValues.BIT_STAT_CHNG) != 0)
                         {
                             res.Lat0to1_Hb_Index = message.HeartBeatIndex;
                             res.Lat0to1_Msg_Index = i;
@@ -260,39 +260,39 @@ namespace eARCBasic.Test_Cases
                      }
                     if (pre_w != -1)
                     {
-                        if (res.CapConf0to1_Hb_Index == -1 && (pre_w & 0x08) == 0 && (w & 0x08) != 0)
+                        if (res.CapConf0to1_Hb_Index == -1 && (pre_w & SpecValues.BIT_CAP_CHNG_CONF) == 0 && (w & SpecValues.BIT_CAP_CHNG_CONF) != 0)
                         {
                             res.CapConf0to1_Hb_Index = message.HeartBeatIndex;
                             res.CapConf0to1_Msg_Index = i;
                             StringLog += String.Format("-- -- -- CapConf0to1_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
                         }
-                        if (res.CapConf1to0_Hb_Index == -1 && (pre_w & 0x08) != 0 && (w & 0x08) == 0)
+                        if (res.CapConf1to0_Hb_Index == -1 && (pre_w & SpecValues.BIT_CAP_CHNG_CONF) != 0 && (w & SpecValues.BIT_CAP_CHNG_CONF) == 0)
                         {
                             res.CapConf1to0_Hb_Index = message.HeartBeatIndex;
                             res.CapConf1to0_Msg_Index = i;
                             StringLog += String.Format("-- -- -- CapConf1to0_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
                         }
 
-                        if (res.LatConf0to1_Hb_Index == -1 && (pre_w & 0x10) == 0 && (w & 0x10) != 0)
+                        if (res.LatConf0to1_Hb_Index == -1 && (pre_w & SpecValues.BIT_STAT_CHNG_CONF) == 0 && (w & SpecValues.BIT_STAT_CHNG_CONF) != 0)
                         {
                             res.LatConf0to1_Hb_Index = message.HeartBeatIndex;
                             res.LatConf0to1_Msg_Index = i;
                             StringLog += String.Format("-- -- -- LatConf0to1_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
                         }
-                        if (res.LatConf1to0_Hb_Index == -1 && (pre_w & 0x10) != 0 && (w & 0x10) == 0)
+                        if (res.LatConf1to0_Hb_Index == -1 && (pre_w & SpecValues.BIT_STAT_CHNG_CONF) != 0 && (w & SpecValues.BIT_STAT_CHNG_CONF) == 0)
                         {
                             res.LatConf1to0_Hb_Index = message.HeartBeatIndex;
                             res.LatConf1to0_Msg_Index = i;
                             StringLog += String.Format("-- -- -- LatConf1to0_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
                         }
-                        if (res.HdmiHpd1to0_Msg_Index == -1 && (pre_w & 0x01) != 0 && (w & 0x01) == 0)
+                        if (res.HdmiHpd1to0_Msg_Index == -1 && (pre_w & SpecValues.BIT_HDMI_HPD) != 0 && (w & SpecValues.BIT_HDMI_HPD) == 0)
                         {
                             res.HdmiHpd1to0_Msg_Index = i;
                             StringLog += String.Format("-- -- -- HdmiHpd1to0_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
                         }
                         // i > 0 keeps a set HPD bit in the very first captured message from
                         // counting as a rising edge.
-                        if (res.HdmiHpd0to1_Msg_Index == -1 && (pre_w & 0x01) == 0 && (w & 0x01) != 0 && i > 0)
+                        if (res.HdmiHpd0to1_Msg_Index == -1 && (pre_w & SpecValues.BIT_HDMI_HPD) == 0 && (w & SpecValues.BIT_HDMI_HPD) != 0 && i > 0)
                         {
                             res.HdmiHpd0to1_Msg_Index = i;
                             StringLog += String.Format("-- -- -- HdmiHpd0to1_Msg_Index = 0x{0}, hb_i = {1}\r\n", i, message.HeartBeatIndex);
