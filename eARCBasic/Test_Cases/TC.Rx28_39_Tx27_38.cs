@@ -681,7 +681,7 @@ namespace eARCBasic.Test_Cases
                 var sampTmp = tmpRefRes.ClockRate * 1000f;
                 var tmpRet = SampFreqFromMeasuredBitrate(sampTmp, out realSampF);
                 tester.Log("Sample Rate Field is {0}", realSampF);                    
-                if (tmpRet == 0)
+                if (tmpRet == TestResult.PASSED)
                 {
                     // Bits 24 to 27 and 30 to 31 must equal the sample-frequency code derived from
                     // the measured link rate.

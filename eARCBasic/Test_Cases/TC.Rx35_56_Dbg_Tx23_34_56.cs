@@ -528,7 +528,7 @@ namespace eARCBasic.Test_Cases
                     TestResult heartBeatResult = CheckHeartBeatContinued(tester, i, ref msgs);
                     // Any result other than 0 replaces the running result. The line 787 check also
                     // treats 0 as PASSED.
-                    if (heartBeatResult != 0)
+                    if (heartBeatResult != TestResult.PASSED)
                     {
                         results = heartBeatResult;
                     }
@@ -870,7 +870,7 @@ namespace eARCBasic.Test_Cases
 
             // WARNING is returned only when no check has changed the result from 0. A FAILED or
             // INCONCLUSIVE result takes precedence over the warning.
-            if (csMismatchWarn && (int)results == 0)
+            if (csMismatchWarn && results == TestResult.PASSED)
             {
                 return TestResult.WARNING;
             }
