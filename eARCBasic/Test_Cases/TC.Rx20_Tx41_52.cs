@@ -31,7 +31,6 @@ namespace eARCBasic.Test_Cases {
                 tester.Log("\n---> running iteration : \"{0}\"", testParam.description);
 
                 var config = new ConnectionTimingConfigsTx();
-                // The cast truncates any fractional part of the spec limit.
                 config.Ttx_conn_earc_valid = testParam.param0;
                 // add timeout:
                 config.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD*1000;

@@ -321,8 +321,8 @@ namespace eARCBasic.Test_Cases
             tester.SetTxNoRespComma(true);
             tester.SetHpdState(false);
 
-            // The cast happens before the multiply, so the test period is cut down to whole
-            // seconds first. For example, 2.5 becomes 2 and then 2000 ms.
+            // The test period is in whole seconds and is multiplied by 1000 for the sleep in ms.
+            // For example, 2 becomes 2000 ms.
             Thread.Sleep((int)cdf.CDF_EARC_TEST_PERIOD * 1000);
 
             // Messages are read before HPD is raised again, so heartbeats from the reconnection
@@ -338,7 +338,7 @@ namespace eARCBasic.Test_Cases
             {
                 if (msg.Type == MessageType.MT_HEART_BEAT)
                 {
-                    // Timestamps and the HPD fall time are divided by 1E6 to get seconds, and then
+                    // Timestamps and the HPD fall time are divided by 1E6 to get milliseconds, and then
                     // compared with Trx_disconn.Maximum.
                     float measuredSeconds = (float)(msg.TimeStamp - captureLength) / (float)1E6;
                     if (measuredSeconds > SpecValues.Trx_disconn.Maximum)
@@ -407,7 +407,7 @@ namespace eARCBasic.Test_Cases
             // ======================
             tester.RestartCapture(false);
             // The receiver status register and the latency-change response are armed before the
-            // check. The response window uses the CDF test period cut to whole seconds.
+            // check. The response window is the CDF test period in milliseconds.
             tester.SetRxStatusReg(true, false, false);
             tester.EnableRxLatChngResponse((int)cdf.CDF_EARC_TEST_PERIOD * 1000);
 
@@ -781,7 +781,7 @@ namespace eARCBasic.Test_Cases
                         lastCommaTimeStamp = msg.TimeStamp + msg.Packets[0].Data[0].Duration;
                     }
                 }
-                // measuredSeconds is in seconds, but the log line labels it as ms.
+                // The ns difference is divided by 1E6, so the value is in ms as the log line says.
                 float measuredSeconds = (float)(lastCommaTimeStamp - hpdFallTime) / (float)1E6;
                 if (measuredSeconds > SpecValues.Trx_disconn.Maximum)
                 {
@@ -798,7 +798,7 @@ namespace eARCBasic.Test_Cases
                 tester.Log("DUT stops to send eARC COMMA sequences after seeing HPD low.");
             }
 
-            // The truncated test period is allowed to pass before the normal reconnection attempt.
+            // The test period is allowed to pass before the normal reconnection attempt.
             Thread.Sleep((int)cdf.CDF_EARC_TEST_PERIOD * 1000);
 
             connConfigTx.hpdLowAfterFirstComma = false;

@@ -448,9 +448,9 @@ namespace eARCBasic.Test_Cases
 			//
 			TestResult res = TestResult.PASSED;
 			ConnectionTimingConfigsTx connTimingCfgTx = new ConnectionTimingConfigsTx();
-			// CDF_EARC_TEST_PERIOD is in ms while cdf_test_period is in us, e.g. 5000 ms becomes
-			// 5,000,000 us.
-			connTimingCfgTx.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD * 1000; // convert ms to us
+			// CDF_EARC_TEST_PERIOD is in seconds while cdf_test_period is in ms, e.g. 5 s becomes
+			// 5000 ms.
+			connTimingCfgTx.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD * 1000; // convert s to ms
 			if (!tester.Establish_Connection_to_eARC_RX_Procedure(connTimingCfgTx, false))
 			{
 				tester.Log("Error : Failed to do Establish_Connection_to_eARC_RX_Procedure()");
@@ -677,7 +677,7 @@ namespace eARCBasic.Test_Cases
 			//
 			TestResult res = TestResult.PASSED;
 			ConnectionTimingConfigsTx connTimingCfgTx = new ConnectionTimingConfigsTx();
-			connTimingCfgTx.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD * 1000; // convert ms to us
+			connTimingCfgTx.cdf_test_period = cdf.CDF_EARC_TEST_PERIOD * 1000; // convert s to ms
 			if (!tester.Establish_Connection_to_eARC_RX_Procedure(connTimingCfgTx, false))
 			{
 				tester.Log("Error : Failed to do Establish_Connection_to_eARC_RX_Procedure()");
