@@ -176,7 +176,7 @@ namespace eARCBasic.Test_Cases
                 optionTx.audio_check_only = true;
                 optionTx.snoop_common_msgs = cdf.Snoop_Common_Message;
                 // Only the 2.0 allocation is sent in the SPDIF layout. Every other allocation uses
-                // the multichannel layout, and line 191 passes the same flag when setting the CA.
+                // the multichannel layout, and SetCAInCsBit below gets the same flag when setting the CA.
                 optionTx.audio_mode_spdif = (tstCA == AudioCA.CA_2_0_CH);
 
                 if (cdf.External_Audio_Mode)
@@ -460,8 +460,8 @@ namespace eARCBasic.Test_Cases
             // In theory the sink should not response ("fast respond") a CmdBit packet within 6ms
             // get response result from the "device"
             RxBitTiming control = new RxBitTiming();
-            // Going 400 past the maximum makes the responses clearly exceed the limit that line
-            // 436 tests against.
+            // Going 400 past the maximum makes the responses clearly exceed the limit that the scan
+            // below tests against.
             control.TeARC_CM_RESPONSE = SpecValues.TeARC_CM_RESPONSE.Maximum + 400;
             tester.SetRuntimeBitTiming(control);
             // Waiting three maximum heartbeat periods lets the capture hold several heartbeats
@@ -526,8 +526,8 @@ namespace eARCBasic.Test_Cases
                 {
                     // if so, check if heart beat keep running
                     TestResult heartBeatResult = CheckHeartBeatContinued(tester, i, ref msgs);
-                    // Any result other than 0 replaces the running result. The line 787 check also
-                    // treats 0 as PASSED.
+                    // Any result other than PASSED replaces the running result; the WARNING check at the
+                    // end also tests for PASSED.
                     if (heartBeatResult != TestResult.PASSED)
                     {
                         results = heartBeatResult;
