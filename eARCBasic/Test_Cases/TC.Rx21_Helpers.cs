@@ -185,7 +185,7 @@ namespace eARCBasic.Test_Cases
                 System.Threading.Thread.Sleep(50);
 
                 // 1. RX requests SCDC eARC_RX_STATUS
-                bool scdcReadSucceed = true;
+                bool scdcReadFailed = true;
                 byte scdcRxStatus;
                 // Reads offset 0xD2 of device 0x74; the byte read is not checked, only the capture
                 // decides success.
@@ -193,7 +193,7 @@ namespace eARCBasic.Test_Cases
                 System.Threading.Thread.Sleep(50);
 
                 // 2. RX sets statusDone bit in SCDC.eARC_RX_CONTROL
-                bool scdcWriteSucceed = true;
+                bool scdcWriteFailed = true;
                 tester.WritePhyPacket(SpecValues.STATUS_ID, SpecValues.ERX_REQ_OFFSET, 0x0);
                 System.Threading.Thread.Sleep(50);
 
@@ -208,7 +208,7 @@ namespace eARCBasic.Test_Cases
                     {
                         // it can be timeout but not completed .
                         if (cmd.Packets[0].Completed)
-                            scdcReadSucceed = false;
+                            scdcReadFailed = false;
                     }
 
                     // 2. write
@@ -226,11 +226,11 @@ namespace eARCBasic.Test_Cases
                             }
 
                         if (!noack || cmd.Packets[0].Completed)
-                            scdcWriteSucceed = false;
+                            scdcWriteFailed = false;
                     }
                 }
 
-                if (scdcReadSucceed)
+                if (scdcReadFailed)
                 {
                     tester.Log("Error : <READ> to Device ID 0x74 Offset 0xD2 failed.");
                     res_large = TestResult.FAILED;
@@ -240,7 +240,7 @@ namespace eARCBasic.Test_Cases
                     tester.Log("<READ> to Device ID 0x74 Offset 0xD2 succeeds.");
                 }
 
-                if (scdcWriteSucceed)
+                if (scdcWriteFailed)
                 {
                     tester.Log("Error : <WRITE> of 0x00 to Device ID 0x74 Offset 0xD3 failed.");
                     res_large = TestResult.FAILED;

@@ -333,15 +333,15 @@ namespace eARCBasic.Test_Cases
             tester.SetTxNoRespComma(false);
             tester.SetHpdState(true);
 
-            long captureLength = tester.GetFirstHpdFallTime();
+            long hpdFallTime = tester.GetFirstHpdFallTime();
             foreach (CommonMessage msg in messages)
             {
                 if (msg.Type == MessageType.MT_HEART_BEAT)
                 {
                     // Timestamps and the HPD fall time are divided by 1E6 to get milliseconds, and then
                     // compared with Trx_disconn.Maximum.
-                    float measuredSeconds = (float)(msg.TimeStamp - captureLength) / (float)1E6;
-                    if (measuredSeconds > SpecValues.Trx_disconn.Maximum)
+                    float measuredMs = (float)(msg.TimeStamp - hpdFallTime) / (float)1E6;
+                    if (measuredMs > SpecValues.Trx_disconn.Maximum)
                     {
                         tester.Log("Error : DUT attempts to send eARC Heartbeat sequences longer than TeARC_RX_DISCONN.");
                         tester.Log("Error : DUT attempts to send eARC Heartbeat sequences within CDF_EARC_TEST_PERIOD.");
@@ -782,15 +782,15 @@ namespace eARCBasic.Test_Cases
                     }
                 }
                 // The ns difference is divided by 1E6, so the value is in ms as the log line says.
-                float measuredSeconds = (float)(lastCommaTimeStamp - hpdFallTime) / (float)1E6;
-                if (measuredSeconds > SpecValues.Trx_disconn.Maximum)
+                float measuredMs = (float)(lastCommaTimeStamp - hpdFallTime) / (float)1E6;
+                if (measuredMs > SpecValues.Trx_disconn.Maximum)
                 {
-                    tester.Log("Error : DUT continues to send eARC COMMA sequences longer than TeARC_RX_DISCONN{{max}}({0}), measured time = {1} ms.", SpecValues.Trx_disconn.Maximum, measuredSeconds);
+                    tester.Log("Error : DUT continues to send eARC COMMA sequences longer than TeARC_RX_DISCONN{{max}}({0}), measured time = {1} ms.", SpecValues.Trx_disconn.Maximum, measuredMs);
                     result = TestResult.FAILED;
                 }
                 else
                 {
-                    tester.Log("DUT continues to send eARC COMMA sequences shorter than TeARC_RX_DISCONN{{max}}({0}), measured time = {1} ms.", SpecValues.Trx_disconn.Maximum, measuredSeconds);
+                    tester.Log("DUT continues to send eARC COMMA sequences shorter than TeARC_RX_DISCONN{{max}}({0}), measured time = {1} ms.", SpecValues.Trx_disconn.Maximum, measuredMs);
                 }
             }
             else

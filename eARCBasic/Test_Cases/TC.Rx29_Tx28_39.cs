@@ -333,7 +333,7 @@ namespace eARCBasic.Test_Cases
                 // example, an offset of 0x10 gives 12 bytes to walk.
                 byte dataoffset = (byte)(fixEdidData[2 + c * 128] - 4);
                 int pos = 4 + c * 128;
-                List<byte> SPKR_ALLOCATION = new List<byte>();
+                List<byte> videoDescriptors = new List<byte>();
 
                 while (dataoffset > 0 && pos < 128 + c * 128)
                 {
@@ -386,7 +386,7 @@ namespace eARCBasic.Test_Cases
                             {
                                 // The low 7 bits of each video descriptor byte are collected, but
                                 // the list is discarded when the block loop moves on.
-                                SPKR_ALLOCATION.Add((byte)(fixEdidData[pos + x] & 0x7F));
+                                videoDescriptors.Add((byte)(fixEdidData[pos + x] & 0x7F));
                             }
                             break;
                         case 3: // vendor specific

@@ -352,7 +352,7 @@ namespace eARCBasic.Test_Cases
             // messages are kept.
             tester.ExtraFWReset();
             long lastHbTime = -1;
-            long CommaEndTimestamp = -1;
+            long hbFailTimestamp = -1;
             bool CommaOkFlag = true;
             long newCommaTimestamp = -1;
             long newHbTimestamp = -1;
@@ -383,9 +383,9 @@ namespace eARCBasic.Test_Cases
                             // The heartbeat-fail time is the first no-respond packet that directly
                             // follows a heartbeat. Every later no-respond packet moves the last
                             // heartbeat attempt time forward.
-                            if ( CommaEndTimestamp == -1 && messages[i - 1].Type == MessageType.MT_HEART_BEAT)
+                            if ( hbFailTimestamp == -1 && messages[i - 1].Type == MessageType.MT_HEART_BEAT)
                             {
-                                CommaEndTimestamp = message.TimeStamp;
+                                hbFailTimestamp = message.TimeStamp;
                             }
                             lastHbTime = message.TimeStamp;
                         }
@@ -394,14 +394,14 @@ namespace eARCBasic.Test_Cases
             }
             // Without a no-respond packet the loss was never provoked, so the outcome is
             // INCONCLUSIVE rather than FAILED.
-            if ( CommaEndTimestamp == -1 )
+            if ( hbFailTimestamp == -1 )
             {
                 tester.Log("Error : failed to trigger no respond packet.");
                 return TestResult.INCONCLUSIVE;
             }
             // Timestamps are divided by 1,000,000 to compare against millisecond limits. For
             // example, a difference of 150,000,000 gives 150 ms.
-            float lastHbTimeDelta = (float)(lastHbTime - CommaEndTimestamp) / 1000000;
+            float lastHbTimeDelta = (float)(lastHbTime - hbFailTimestamp) / 1000000;
             if (lastHbTimeDelta > SpecValues.TLost_HeartBeat.Maximum)
             {
                 tester.Log("Error : DUT continues its Heartbeat activity after TLost_HeartBeat{{max}} = {0} ms.", SpecValues.TLost_HeartBeat.Maximum);
