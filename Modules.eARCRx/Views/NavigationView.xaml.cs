@@ -222,14 +222,13 @@ namespace Modules.eARCRx.Views
         }
 
         /// <summary>
-        /// Can be called from a worker thread. In that case the dialog is posted to the UI thread
+        /// Can be called from a worker thread. In that case the dialog is run on the UI thread
         /// and the caller waits until it closes. A reply of No means the operator rejected the
         /// video state.
         /// </summary>
         public static MessageBoxResult ShowCheckVideoDlg(int index)
         {
             MessageBoxResult msgboxret = MessageBoxResult.Yes;
-            bool bFinished = false;
             if (img[0].Dispatcher.Thread != Dispatcher.CurrentDispatcher.Thread)
             {
                 img[0].Dispatcher.Invoke(new Action(() =>
@@ -237,15 +236,12 @@ namespace Modules.eARCRx.Views
                     // An IsOutVideo value of "X" marks cases that expect no video, so the question
                     // is phrased to match.
                     msgboxret = Xceed.Wpf.Toolkit.MessageBox.Show(pModule[index].IsOutVideo == "X" ? "There should be no video output, is it right?" : "Should output correct video, is it right?", pModule[index].ItemName, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                    bFinished = true;
                 }));
             }
             else
             {
                 msgboxret = Xceed.Wpf.Toolkit.MessageBox.Show(pModule[index].IsOutVideo == "X" ? "There should be no video output, is it right?" : "Should output correct video, is it right?", pModule[index].ItemName, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                bFinished = true;
             }
-            while (!bFinished) ;
             return msgboxret;
         }
 
@@ -332,21 +328,17 @@ namespace Modules.eARCRx.Views
         public static MessageBoxResult ShowInfoDialog(int index, string showinfo)
         {
             MessageBoxResult msgboxret = MessageBoxResult.OK;
-            bool bFinished = false;
             if (img[0].Dispatcher.Thread != Dispatcher.CurrentDispatcher.Thread)
             {
                 img[0].Dispatcher.Invoke(new Action(() =>
                 {
                     msgboxret = Xceed.Wpf.Toolkit.MessageBox.Show(showinfo, pModule[index].ItemName, MessageBoxButton.YesNo, MessageBoxImage.Information);
-                    bFinished = true;
                 }));
             }
             else
             {
                 msgboxret = Xceed.Wpf.Toolkit.MessageBox.Show(showinfo, pModule[index].ItemName, MessageBoxButton.YesNo, MessageBoxImage.Information);
-                bFinished = true;
             }
-            while (!bFinished) ;
             return msgboxret;
         }
 
