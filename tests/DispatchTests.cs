@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using eARCBasic;
 using eARCBasic.Interfaces;
 using eARCBasic.Test_Cases;
@@ -32,6 +36,43 @@ namespace eARC.Tests
       log = Run(core, dir, () => core.TE_CallTxFunc((uint)TxFunc_Indx.tx_HF_5_1_27, "", 0, 1), TestResult.SKIPPED);
       Assert.Contains("running test HF 5-1-27 ...", log);
       Assert.Contains("CDF_EARC_OP_CAN_CONTROL_COMPRESSED_AUDIO is \"N\", SKIP this test", log);
+    }
+
+    // The core as the test cases' ISourceTester (internal), but connected at once and with a made capture.
+    class ConnectedWithCapture : RealProxy
+    {
+      readonly eARCTE_core core;
+      readonly List<CommonMessage> capture;
+      public ConnectedWithCapture(eARCTE_core core, List<CommonMessage> capture)
+        : base(typeof(eARCTE_core).Assembly.GetType("eARCBasic.Interfaces.ISourceTester")) { this.core = core; this.capture = capture; }
+
+      public override IMessage Invoke(IMessage msg)
+      {
+        var call = (IMethodCallMessage)msg;
+        object ret = call.MethodName == "GetCaptureMessages" ? capture
+          : call.MethodName == "Establish_Connection_to_eARC_TX_Procedure" ? (object)true
+          : ((MethodInfo)call.MethodBase).Invoke(core, call.Args);
+        return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+      }
+    }
+
+    static CommonMessage NoRespond(long ms)
+    {
+      var packet = new DDCPacket { Type = PacketType.PT_CMD, IsTimeoutPkt = true };
+      var transaction = new DDCTransaction { Data = new List<DDCPacket> { packet } };
+      return new CommonMessage { Type = MessageType.MT_UNKNOWN, TimeStamp = ms * 1000000, Packets = new List<DDCTransaction> { transaction } };
+    }
+
+    [Fact]
+    public void HeartbeatPastTheLossLimitFailsEvenWithoutNewCommas()
+    {
+      var core = CoreTests.StartCore("source", CoreTests.TempDir());
+      core.CDF_EARC_TEST_PORT_NO = 1;
+      var capture = new List<CommonMessage> { new CommonMessage { Type = MessageType.MT_HEART_BEAT }, NoRespond(10), NoRespond(200) };
+      object tester = new ConnectedWithCapture(core, capture).GetTransparentProxy();
+      MethodInfo item = typeof(eARCTE_core).Assembly.GetType("eARCBasic.Test_Cases.TC").GetMethod("tx_HF_5_1_25");
+      Assert.Equal(TestResult.FAILED, item.Invoke(null, new[] { tester, core }));
+      core.release();
     }
 
     [Fact]

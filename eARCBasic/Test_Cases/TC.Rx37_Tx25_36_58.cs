@@ -417,7 +417,8 @@ namespace eARCBasic.Test_Cases
             if ( newCommaTimestamp == -1 )
             {
                 tester.Log("Error : failed to trigger new Comma sequence.");
-                return TestResult.INCONCLUSIVE;
+                // A failure already found stands; only an unchecked restart is inconclusive.
+                return (result1 == TestResult.FAILED || result2 == TestResult.FAILED) ? TestResult.FAILED : TestResult.INCONCLUSIVE;
             }
             // A missing heartbeat, or one from before the commas, fails the test, but the delta
             // below is still computed and logged.
